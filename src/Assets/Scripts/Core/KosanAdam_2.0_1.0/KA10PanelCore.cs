@@ -6,8 +6,6 @@ using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 
-public enum KA10SettingType { Float, Int, Bool, Vector3, Color, Enum, Text }
-public enum KA10VendorReward { FillEnergy, OneBoostDurationMultiplier }
 
 /// <summary>Oyunun serileştirilebilir scriptlerindeki sayısal/boolean değerleri parkura bağlar.</summary>
 [Serializable]

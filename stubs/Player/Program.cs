@@ -1,0 +1,23 @@
+// Stand-in for the Unity player: the console program. Reads commands from standard input until quit or end of input.
+using System;
+using System.IO;
+
+namespace KosanAdam.Player
+{
+    static class Program
+    {
+        static void Main()
+        {
+            string prefs = Environment.GetEnvironmentVariable("KOSANADAM_PREFS")
+                ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "KosanAdam", "PlayerPrefs.json");
+            var player = new Player(prefs);
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                Console.WriteLine("> " + line.Trim());
+                if (!player.Run(line)) return;
+            }
+            player.Run("quit");
+        }
+    }
+}

@@ -1,0 +1,12 @@
+// Stand-in for the Unity engine: UnityEngine.UnityException, the exception the engine's own checks throw.
+using System;
+
+namespace UnityEngine
+{
+    public class UnityException : Exception
+    {
+        public UnityException() : base("A Unity Runtime error occurred!") { }
+        public UnityException(string message) : base(message) { }
+        public UnityException(string message, Exception innerException) : base(message, innerException) { }
+    }
+}

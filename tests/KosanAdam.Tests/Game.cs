@@ -1,0 +1,22 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine.StandIn;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace KosanAdam.Tests
+{
+    // A fresh start of the player with its own PlayerPrefs file; Restart keeps that file, as a new start of the program would.
+    public sealed class Game
+    {
+        readonly string prefs = Path.Combine(Path.GetTempPath(), "kosanadam-tests-" + Guid.NewGuid().ToString("N") + ".json");
+        public KosanAdam.Player.Player Player { get; private set; }
+
+        public Game() { Player = new KosanAdam.Player.Player(prefs); }
+        public Game Restart() { Player.Run("quit"); Player = new KosanAdam.Player.Player(prefs); return this; }
+        public Game Do(params string[] commands) { foreach (string c in commands) Player.Run(c); return this; }
+        public string[] Screen() { int from = Engine.Lines.Count; Player.Run("screen"); return Engine.Lines.Skip(from).Select(l => l.Trim()).ToArray(); }
+    }
+}
