@@ -211,11 +211,11 @@ public sealed class KosanAdamV084GameOver : MonoBehaviour
         coinCountLabel = KosanAdamV0941UI.Label(coinBox.transform, "Coins", "TOPLANAN ALTIN  0", 31f, KosanAdamV0941UI.Gold, .05f, .45f, .95f, .91f, font);
         coinPointLabel = KosanAdamV0941UI.Label(coinBox.transform, "Points", "ALTIN PUANI  +0", 24f, KosanAdamV0941UI.Muted, .05f, .1f, .95f, .48f, font);
         BuildGoldVisual(coinBox.transform);
-        GameObject replay = KosanAdamV0941UI.Button(panel.transform, "Replay", "button_gold", Color.white, "YENİDEN KOŞ", 48f, new Color(.07f,.11f,.18f), font, RestartRun); KosanAdamV0941UI.Place(replay.GetComponent<RectTransform>(), .5f, .208f, 760f, 132f);
+        GameObject replay = KosanAdamV0941UI.Button(panel.transform, "Replay", "button_gold", Color.white, "YENİDEN KOŞ", 48f, new Color(.07f,.11f,.18f), font, RestartRun).gameObject; KosanAdamV0941UI.Place(replay.GetComponent<RectTransform>(), .5f, .208f, 760f, 132f);
         KA10FirstRunTutorial runTutorial=GetComponent<KA10FirstRunTutorial>();
         if(runTutorial!=null && runTutorial.isActiveAndEnabled && runTutorial.showResultReplayButton) KosanAdamV0941UI.Button(panel.transform,"RA_EgitimleBasla","button_cyan",Color.white,"OYUNU ÖĞREN",36f,new Color(.045f,.14f,.22f),font,KA10TutorialResultReplayButton.RestartWithTutorial);
-        GameObject settings = KosanAdamV0941UI.Button(panel.transform, "Settings", "button_cyan", Color.white, "AYARLAR", 39f, new Color(.045f,.14f,.22f), font, OpenSettings); KosanAdamV0941UI.Place(settings.GetComponent<RectTransform>(), .5f, .083f, 595f, 99f);
-        GameObject menu = KosanAdamV0941UI.Button(panel.transform, "Close", "button_cyan", Color.white, "ANA MENÜ", 37f, new Color(.045f,.14f,.22f), font, ReturnToMenu); KosanAdamV0941UI.Place(menu.GetComponent<RectTransform>(), .5f, .026f, 510f, 84f);
+        GameObject settings = KosanAdamV0941UI.Button(panel.transform, "Settings", "button_cyan", Color.white, "AYARLAR", 39f, new Color(.045f,.14f,.22f), font, OpenSettings).gameObject; KosanAdamV0941UI.Place(settings.GetComponent<RectTransform>(), .5f, .083f, 595f, 99f);
+        GameObject menu = KosanAdamV0941UI.Button(panel.transform, "Close", "button_cyan", Color.white, "ANA MENÜ", 37f, new Color(.045f,.14f,.22f), font, ReturnToMenu).gameObject; KosanAdamV0941UI.Place(menu.GetComponent<RectTransform>(), .5f, .026f, 510f, 84f);
         if (KosanAdamV090AudioMenu.SupportsExit)
             KosanAdamV0941UI.Button(panel.transform,"Exit","button_red",Color.white,"ÇIKIŞ",37f,Color.white,font,() => { KosanAdamV090AudioMenu audio=GetComponent<KosanAdamV090AudioMenu>(); if(audio!=null) audio.OpenExitConfirmation(); });
         KA10ResultLayoutOnlyV7 resultLayout=GetComponent<KA10ResultLayoutOnlyV7>(); if(resultLayout==null) resultLayout=gameObject.AddComponent<KA10ResultLayoutOnlyV7>(); resultLayout.enabled=true; resultLayout.Bind(panel.GetComponent<RectTransform>(),safe);

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine.StandIn;
@@ -14,7 +15,8 @@ namespace KosanAdam.Tests
         readonly string prefs = Path.Combine(Path.GetTempPath(), "kosanadam-tests-" + Guid.NewGuid().ToString("N") + ".json");
         public KosanAdam.Player.Player Player { get; private set; }
 
-        public Game() { Player = new KosanAdam.Player.Player(prefs); }
+        // The device's language is left unknown, so SİSTEM shows the game's own Turkish on any machine.
+        public Game() { CultureInfo.CurrentUICulture = CultureInfo.InvariantCulture; Player = new KosanAdam.Player.Player(prefs); }
         public Game Restart() { Player.Run("quit"); Player = new KosanAdam.Player.Player(prefs); return this; }
         public Game Do(params string[] commands) { foreach (string c in commands) Player.Run(c); return this; }
         public string[] Screen() { int from = Engine.Lines.Count; Player.Run("screen"); return Engine.Lines.Skip(from).Select(l => l.Trim()).ToArray(); }

@@ -11,7 +11,7 @@ public sealed class KosanAdamV0942dMotion : MonoBehaviour
     public PlayerController controller;
     public Animator humanoid;
     public SkinnedMeshRenderer skin;
-    public KosanAdamV0942dState backup;
+    public KosanAdamV0942AvatarState backup;
 
     private string current = "";
     private float nextBoundsCheck;
@@ -135,12 +135,12 @@ public sealed class KosanAdamV0942dMotion : MonoBehaviour
     {
         Debug.LogError("[V0942D] MODEL FALLBACK: " + message + " — original avatar restored", this);
         if (backup == null) return;
-        if (backup.visualHost != null) backup.visualHost.SetActive(false);
-        if (backup.legacyRenderers != null && backup.legacyRendererEnabled != null)
+        if (backup.importedModel != null) backup.importedModel.SetActive(false);
+        if (backup.oldRenderers != null && backup.oldRendererEnabled != null)
         {
-            for (int i = 0; i < backup.legacyRenderers.Length && i < backup.legacyRendererEnabled.Length; i++)
-                if (backup.legacyRenderers[i] != null) backup.legacyRenderers[i].enabled = backup.legacyRendererEnabled[i];
+            for (int i = 0; i < backup.oldRenderers.Length && i < backup.oldRendererEnabled.Length; i++)
+                if (backup.oldRenderers[i] != null) backup.oldRenderers[i].enabled = backup.oldRendererEnabled[i];
         }
-        if (backup.legacyMotion != null) backup.legacyMotion.enabled = backup.legacyMotionEnabled;
+        if (backup.oldMotion != null) backup.oldMotion.enabled = backup.oldMotionEnabled;
     }
 }
