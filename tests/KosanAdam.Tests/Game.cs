@@ -16,9 +16,17 @@ namespace KosanAdam.Tests
         public KosanAdam.Player.Player Player { get; private set; }
 
         // The device's language is left unknown, so SİSTEM shows the game's own Turkish on any machine.
-        public Game() { CultureInfo.CurrentUICulture = CultureInfo.InvariantCulture; Player = new KosanAdam.Player.Player(prefs); }
+        public Game(string savedPrefs = null)
+        {
+            CultureInfo.CurrentUICulture = CultureInfo.InvariantCulture;
+            if (savedPrefs != null) File.WriteAllText(prefs, savedPrefs);
+            Player = new KosanAdam.Player.Player(prefs);
+        }
+        // A player who finished the first-run tutorial before.
+        public static Game Returning() => new Game("{\"KosanAdam.KA10.TutorialDone\":1}");
         public Game Restart() { Player.Run("quit"); Player = new KosanAdam.Player.Player(prefs); return this; }
         public Game Do(params string[] commands) { foreach (string c in commands) Player.Run(c); return this; }
+        public string[] Output(params string[] commands) { int from = Engine.Lines.Count; Do(commands); return Engine.Lines.Skip(from).ToArray(); }
         public string[] Screen() { int from = Engine.Lines.Count; Player.Run("screen"); return Engine.Lines.Skip(from).Select(l => l.Trim()).ToArray(); }
     }
 }
