@@ -356,6 +356,8 @@ public class GameManager : MonoBehaviour
     {
         if (!Rc5PlayAllowed || rc4Paused || rc4Transition || starting || running || player == null) return;
         starting = true;
+        runnerAnimator = SelectActiveCharacterAnimator(player);
+        if (runnerAnimator != null) runnerVisual = runnerAnimator.transform;
         if (rc4Background || rc4FocusLost) Rc4Suspend();
         if (playButton != null) playButton.SetActive(false);
         if (v992Tutorial != null && v992Tutorial.V992ShowIntroduction(
