@@ -32,7 +32,7 @@ namespace KosanAdam.Player
                 case "hold": if (Key(arg, true)) Engine.Frame(); break;
                 case "release": if (Key(arg, false)) Engine.Frame(); break;
                 case "swipe": Swipe(arg); break;
-                case "touch": Touch(0, Centre); break;
+                case "touch": if (arg.Length == 0) Touch(0, Centre); else Fingers((int)Number(arg)); break;
                 case "click": Report(Ui.Click(arg)); Engine.Frame(); break;
                 case "set":
                     {
@@ -75,6 +75,13 @@ namespace KosanAdam.Player
         {
             InputDevices.SetTouch(finger, true, at); Engine.Frame();
             InputDevices.SetTouch(finger, false, at); Engine.Frame();
+        }
+
+        // N fingers held side by side on the touchscreen until the next 'touch N' (0 lifts them all).
+        static void Fingers(int n)
+        {
+            for (int i = 0; i < Touchscreen.current.touches.Count; i++) InputDevices.SetTouch(i, i < n, Centre + new Vector2(100f * i, 0f));
+            Engine.Frame();
         }
 
         static void Objects()
