@@ -1,5 +1,8 @@
 // Stand-in for the Unity engine: UnityEngine.QualitySettings (plain: holds the quality levels, their pipeline assets and the values set).
+using System.IO;
+using System.Text.Json;
 using UnityEngine.Rendering;
+using UnityEngine.Rendering.Universal;
 
 namespace UnityEngine
 {
@@ -28,6 +31,23 @@ namespace UnityEngine
             levelAssets = new RenderPipelineAsset[levelNames.Length];
             if (assets != null) System.Array.Copy(assets, levelAssets, Mathf.Min(assets.Length, levelAssets.Length));
             current = currentLevel >= 0 && currentLevel < levelNames.Length ? currentLevel : levelNames.Length - 1;
+        }
+
+        // The project's settings file, as Unity's ProjectSettings/QualitySettings.asset: m_QualitySettings {name, customRenderPipeline} and m_CurrentQuality.
+        internal static void Load(string file)
+        {
+            if (!File.Exists(file)) { Configure(null, null); return; }
+            using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(file)))
+            {
+                var levels = new System.Collections.Generic.List<JsonElement>(doc.RootElement.GetProperty("m_QualitySettings").EnumerateArray());
+                Configure(levels.ConvertAll(l => l.GetProperty("name").GetString()).ToArray(), levels.ConvertAll(l =>
+                {
+                    var asset = ScriptableObject.CreateInstance<UniversalRenderPipelineAsset>();
+                    asset.name = l.GetProperty("name").GetString();
+                    JsonUtility.FromJsonOverwrite(l.GetProperty("customRenderPipeline").GetRawText(), asset);
+                    return (RenderPipelineAsset)asset;
+                }).ToArray(), doc.RootElement.GetProperty("m_CurrentQuality").GetInt32());
+            }
         }
     }
 }

@@ -46,6 +46,7 @@ namespace UnityEngine.StandIn
             Exceptions = 0; Errors = 0; QuitRequested = false; fixedAccumulator = 0f;
             Time.Reset(); Application.Reset(); Camera.Reset(); SceneManager.Reset(); InputDevices.Reset(); Physics.Reset(); Ui.Reset(); Random.Reset(); AudioListener.pause = false;
             PlayerPrefs.Open(prefsFile);
+            QualitySettings.Load(Path.Combine(AppContext.BaseDirectory, "ProjectSettings", "QualitySettings.json"));
             dontDestroyScene = new SceneData { handle = nextSceneHandle++, name = "DontDestroyOnLoad", path = "", buildIndex = -1, isLoaded = true };
             activeScene = null;
             game = Assembly.Load("Assembly-CSharp");
