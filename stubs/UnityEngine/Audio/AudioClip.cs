@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: UnityEngine.AudioClip (plain: keeps its samples; nothing plays them).
+// Stand-in for the Unity engine: UnityEngine.AudioClip (plain: keeps its samples; nothing plays them; a sound asset that isn't here ships as a silent placeholder).
 using System;
 
 namespace UnityEngine
@@ -19,6 +19,12 @@ namespace UnityEngine
             if (frequency <= 0) throw new ArgumentException("Frequency must be greater than zero.");
             if (lengthSamples <= 0) throw new ArgumentException("Length of created clip must be larger than 0.");
             return new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency, data = new float[lengthSamples * channels] };
+        }
+
+        // A sound asset shipped as a blank placeholder (Resources/<path>.json holding its length in seconds): silence of that length.
+        internal static AudioClip Placeholder(string name, string json)
+        {
+            using (var doc = System.Text.Json.JsonDocument.Parse(json)) return Create(name, Math.Max(1, (int)(doc.RootElement.GetProperty("length").GetSingle() * 44100)), 1, 44100, false);
         }
 
         // Offsets count sample frames; the data interleaves the channels.
