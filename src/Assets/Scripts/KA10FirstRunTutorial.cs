@@ -74,8 +74,8 @@ public sealed class KA10FirstRunTutorial : MonoBehaviour
     public int V992CountdownSeconds => countdownSeconds;
     public bool V992ShowCompletion => !active && completionUntil > 0f && Time.time < completionUntil;
     public int V992LessonCount => LessonTotal;
-    public string V992LessonTitle => stage >= 0 && stage < LessonTotal ? Titles[stage] : "";
-    public string V992LessonInstruction => stage >= 0 && stage < LessonTotal ? Instructions[stage] : "";
+    public string V992LessonTitle => stage >= 0 && stage < LessonTotal ? RA100Language.Tr(Titles[stage]) : "";
+    public string V992LessonInstruction => stage >= 0 && stage < LessonTotal ? RA100Language.Tr(Instructions[stage]) : "";
     // C / iki parmak yan kamera, bir hareket beklenmezken serbest: "TAMAM!" anı ve geri sayım.
     public bool V992SideCameraLessonAllowed => active && (acknowledged || countdown);
 
