@@ -44,7 +44,7 @@ namespace UnityEngine.StandIn
             liveObjects.Clear(); behaviours.Clear(); pendingStart.Clear(); pendingDestroy.Clear(); destroyLater.Clear();
             coroutines.Clear(); invokes.Clear(); loadedScenes.Clear(); pendingLoad = null; Lines.Clear();
             Exceptions = 0; Errors = 0; QuitRequested = false; fixedAccumulator = 0f;
-            Time.Reset(); Application.Reset(); Camera.Reset(); SceneManager.Reset(); InputDevices.Reset(); Physics.Reset(); Ui.Reset(); Random.Reset(); AudioListener.pause = false;
+            Time.Reset(); Application.Reset(); Camera.Reset(); SceneManager.Reset(); InputDevices.Reset(); Physics.Reset(); Ui.Reset(); Random.Reset(); Resources.Reset(); AudioListener.pause = false;
             PlayerPrefs.Open(prefsFile);
             QualitySettings.Load(Path.Combine(AppContext.BaseDirectory, "ProjectSettings", "QualitySettings.json"));
             dontDestroyScene = new SceneData { handle = nextSceneHandle++, name = "DontDestroyOnLoad", path = "", buildIndex = -1, isLoaded = true };
