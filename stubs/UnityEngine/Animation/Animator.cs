@@ -15,7 +15,6 @@ namespace UnityEngine
         internal float m_NormalizedTime, m_Length;
         internal bool m_Loop;
         public int fullPathHash => m_FullPath;
-        public int shortNameHash => m_ShortName;
         public float normalizedTime => m_NormalizedTime;
         public float length => m_Length;
         public bool loop => m_Loop;

@@ -114,7 +114,6 @@ namespace UnityEngine
         internal AnimationClip m_Clip;
         internal float m_Weight;
         public AnimationClip clip => m_Clip;
-        public float weight => m_Weight;
     }
 
     // The legacy animation component: present only so scripts can look for it.

@@ -27,7 +27,6 @@ namespace UnityEngine
         internal int framesLeft;
         public bool isDone { get; private set; }
         public float progress => isDone ? 1f : 0.9f * (1f - framesLeft / 3f);
-        public bool allowSceneActivation { get; set; } = true;
         public event Action<AsyncOperation> completed;
         internal void Complete() { isDone = true; completed?.Invoke(this); }
     }

@@ -155,7 +155,6 @@ namespace UnityEngine
             }
             return null;
         }
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
         public static GameObject FindGameObjectWithTag(string tag) { foreach (GameObject go in Engine.AllActive()) if (go.tagName == tag) return go; return null; }
         public static GameObject[] FindGameObjectsWithTag(string tag) { var list = new List<GameObject>(); foreach (GameObject go in Engine.AllActive()) if (go.tagName == tag) list.Add(go); return list.ToArray(); }
 

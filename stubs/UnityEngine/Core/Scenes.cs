@@ -16,7 +16,6 @@ namespace UnityEngine.SceneManagement
         public string path => data?.path;
         public int buildIndex => data?.buildIndex ?? -1;
         public bool isLoaded => data != null && data.isLoaded;
-        public int rootCount => data?.roots.Count ?? 0;
         public bool IsValid() => data != null && data.isLoaded;
         public GameObject[] GetRootGameObjects() => data == null ? new GameObject[0] : data.roots.ToArray();
         public bool Equals(Scene other) => handle == other.handle;
@@ -30,7 +29,6 @@ namespace UnityEngine.SceneManagement
     {
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
         public static event Action<Scene> sceneUnloaded;
-        public static int sceneCountInBuildSettings => Engine.BuildScenes.Length;
         public static Scene GetActiveScene() => new Scene(Engine.activeScene);
         // LoadScene takes effect at the start of the next frame; LoadSceneAsync a few frames later.
         public static void LoadScene(int sceneBuildIndex) => Queue(sceneBuildIndex, 0);

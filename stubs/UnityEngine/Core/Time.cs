@@ -14,7 +14,6 @@ namespace UnityEngine
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static int frameCount { get; private set; }
         public static double realtimeSinceStartupAsDouble => realtime;
-        public static float realtimeSinceStartup => (float)realtime;
 
         internal static void Reset() { scale = 1f; frameDelta = unscaledFrameDelta = gameTime = fixedClock = 0f; realtime = 0d; unscaledTime = 0f; frameCount = 0; fixedDeltaTime = 0.02f; inFixed = false; }
         internal static void Advance(float seconds)

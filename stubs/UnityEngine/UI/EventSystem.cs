@@ -19,7 +19,6 @@ namespace UnityEngine.EventSystems
         GameObject selected;
 
         public static EventSystem current => enabledSystems.Count > 0 ? enabledSystems[0] : null;
-        public GameObject currentSelectedGameObject => selected;
         public void SetSelectedGameObject(GameObject selected) { this.selected = selected; }
 
         internal override bool NeedsRectTransform => false;

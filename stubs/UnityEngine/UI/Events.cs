@@ -13,7 +13,6 @@ namespace UnityEngine.Events
         readonly List<Delegate> calls = new List<Delegate>();
         internal void Add(Delegate call) { if (call != null) calls.Add(call); }
         internal void Remove(Delegate call) { if (call != null) calls.RemoveAll(c => c.Equals(call)); }
-        public void RemoveAllListeners() => calls.Clear();
         internal Delegate[] Calls() => calls.ToArray();
     }
 
