@@ -45,7 +45,7 @@ namespace KosanAdam.Player
                 case "objects": Objects(); break;
                 case "background": Engine.SetFocus(false); Engine.Frame(); break;
                 case "foreground": Engine.SetFocus(true); Engine.Frame(); break;
-                case "quit": Engine.Shutdown(); break;
+                case "quit": Application.Quit(); break;
                 default: Engine.Print("? unknown command: " + words[0]); break;
             }
             return !Quit;

@@ -105,7 +105,7 @@ namespace UnityEngine.StandIn
             while (pendingStart.Count > 0)
             {
                 SortBehaviours();
-                pendingStart.Sort((a, b) => a.executionOrder != b.executionOrder ? a.executionOrder.CompareTo(b.executionOrder) : b.GetInstanceID().CompareTo(a.GetInstanceID()));
+                pendingStart.Sort(ExecutionOrder);
                 MonoBehaviour[] batch = pendingStart.ToArray();
                 pendingStart.Clear();
                 foreach (MonoBehaviour b in batch)
@@ -118,10 +118,13 @@ namespace UnityEngine.StandIn
             }
         }
 
+        // [DefaultExecutionOrder], then creation order (instance ids count down).
+        static readonly Comparison<MonoBehaviour> ExecutionOrder = (a, b) => a.executionOrder != b.executionOrder ? a.executionOrder.CompareTo(b.executionOrder) : b.GetInstanceID().CompareTo(a.GetInstanceID());
+
         static void SortBehaviours()
         {
             if (behavioursSorted) return;
-            behaviours.Sort((a, b) => a.executionOrder != b.executionOrder ? a.executionOrder.CompareTo(b.executionOrder) : b.GetInstanceID().CompareTo(a.GetInstanceID()));
+            behaviours.Sort(ExecutionOrder);
             behavioursSorted = true;
         }
 
@@ -272,7 +275,6 @@ namespace UnityEngine.StandIn
             Application.RaiseQuitting();
             PlayerPrefs.Save();
         }
-        public static void Shutdown() { Quit(); }
     }
 
     internal sealed class SceneData
