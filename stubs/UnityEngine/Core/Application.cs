@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: UnityEngine.Application and Screen, as a Linux player on one portrait screen.
+// Stand-in for the Unity engine: UnityEngine.Application and Screen, as the player's platform (a Linux player unless set) on one portrait screen.
 using System;
 using UnityEngine.StandIn;
 
@@ -11,12 +11,12 @@ namespace UnityEngine
     {
         public static bool isPlaying => true;
         public static bool isEditor => false;
-        public static bool isMobilePlatform => false;
+        public static bool isMobilePlatform => platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer;
         public static bool isFocused { get; internal set; } = true;
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
+        public static RuntimePlatform platform { get; internal set; } = RuntimePlatform.LinuxPlayer;
         public static string version => "1.0.0";
         public static int targetFrameRate { get; set; } = -1;
-        public static NetworkReachability internetReachability => NetworkReachability.NotReachable;
+        public static NetworkReachability internetReachability => Networking.UnityWebRequest.webFolder == null ? NetworkReachability.NotReachable : NetworkReachability.ReachableViaLocalAreaNetwork;
         public static event Action quitting;
         public static bool CanStreamedLevelBeLoaded(int levelIndex) => levelIndex >= 0 && levelIndex < Engine.BuildScenes.Length;
         public static bool CanStreamedLevelBeLoaded(string levelName) => Array.Exists(Engine.BuildScenes, p => p == levelName || System.IO.Path.GetFileNameWithoutExtension(p) == levelName);

@@ -1,8 +1,12 @@
-// Stand-in for the Unity engine: UnityEngine.Networking.UnityWebRequest (plain: no network; a request fails with "Cannot resolve destination host").
+// Stand-in for the Unity engine: UnityEngine.Networking.UnityWebRequest, and a small working replacement of the web
+// servers the game asks (the update server): with a web folder set (KOSANADAM_WEB), a GET of https://HOST/PATH answers
+// 200 with the bytes of FOLDER/HOST/PATH, or 404 when there is no such file. Without one there is no network, and a
+// request fails with "Cannot resolve destination host". It holds no content of its own.
 using System;
 using System.Collections.Generic;
+using System.IO;
 
-// A sent request finishes at the end of the next frame with a connection error.
+// A sent request finishes at the end of the next frame.
 namespace UnityEngine.Networking
 {
     public class DownloadHandler : IDisposable
@@ -22,12 +26,14 @@ namespace UnityEngine.Networking
         public enum Result { InProgress = 0, Success = 1, ConnectionError = 2, ProtocolError = 3, DataProcessingError = 4 }
 
         static readonly List<UnityWebRequest> inFlight = new List<UnityWebRequest>();
+        internal static string webFolder;
         UnityWebRequestAsyncOperation operation;
         int sentFrame;
         bool disposed;
+        string url;
 
         UnityWebRequest() { }
-        public static UnityWebRequest Get(string uri) => new UnityWebRequest { downloadHandler = new DownloadHandler() };
+        public static UnityWebRequest Get(string uri) => new UnityWebRequest { url = uri, downloadHandler = new DownloadHandler() };
 
         public int timeout { get; set; }
         public int redirectLimit { get; set; } = 32;
@@ -50,11 +56,22 @@ namespace UnityEngine.Networking
         public void Abort() { if (operation != null && !operation.isDone) Finish("Request aborted"); }
         public void Dispose() { Abort(); disposed = true; downloadHandler?.Dispose(); }
 
-        void Finish(string message)
+        void Finish(string message, long code = 0, byte[] body = null)
         {
             inFlight.Remove(this);
-            result = Result.ConnectionError; error = message; responseCode = 0;
+            result = message == null ? Result.Success : code == 0 ? Result.ConnectionError : Result.ProtocolError;
+            error = message; responseCode = code;
+            if (body != null && downloadHandler != null) downloadHandler.data = body;
             operation.Complete();
+        }
+
+        // Answers from the web folder: the file FOLDER/HOST/PATH for https://HOST/PATH.
+        void Answer()
+        {
+            if (webFolder == null || !Uri.TryCreate(url, UriKind.Absolute, out Uri uri) || uri.Scheme != Uri.UriSchemeHttps) { Finish("Cannot resolve destination host"); return; }
+            string file = Path.Combine(webFolder, uri.Host, Uri.UnescapeDataString(uri.AbsolutePath).TrimStart('/'));
+            if (File.Exists(file)) Finish(null, 200, File.ReadAllBytes(file));
+            else Finish("HTTP/1.1 404 Not Found", 404);
         }
 
         internal static void Reset() => inFlight.Clear();
@@ -62,7 +79,7 @@ namespace UnityEngine.Networking
         internal static void FinishPending()
         {
             foreach (UnityWebRequest r in inFlight.ToArray())
-                if (Time.frameCount > r.sentFrame) r.Finish("Cannot resolve destination host");
+                if (Time.frameCount > r.sentFrame) r.Answer();
         }
     }
 }

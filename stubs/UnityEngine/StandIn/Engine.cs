@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using UnityEngine.InputSystem;
+using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine.StandIn
@@ -38,13 +39,15 @@ namespace UnityEngine.StandIn
 
         // Starts the player: fresh objects and clock, PlayerPrefs from the given file, the game's
         // [RuntimeInitializeOnLoadMethod] methods at their load types around the load of scene 0.
-        public static void Boot(string prefsFile)
+        // The player plays as the given platform; with a web folder, requests are answered from it (UnityWebRequest).
+        public static void Boot(string prefsFile, RuntimePlatform platform = RuntimePlatform.LinuxPlayer, string webFolder = null)
         {
             foreach (SceneData s in new List<SceneData>(loadedScenes)) foreach (GameObject root in s.roots.ToArray()) Object.DestroyImmediate(root);
             liveObjects.Clear(); behaviours.Clear(); pendingStart.Clear(); pendingDestroy.Clear(); destroyLater.Clear();
             coroutines.Clear(); invokes.Clear(); loadedScenes.Clear(); pendingLoad = null; Lines.Clear();
             Exceptions = 0; Errors = 0; QuitRequested = false; fixedAccumulator = 0f;
             Time.Reset(); Application.Reset(); Camera.Reset(); SceneManager.Reset(); InputDevices.Reset(); Physics.Reset(); Ui.Reset(); Random.Reset(); Resources.Reset(); AudioListener.pause = false;
+            Application.platform = platform; UnityWebRequest.webFolder = webFolder;
             PlayerPrefs.Open(prefsFile);
             QualitySettings.Load(Path.Combine(AppContext.BaseDirectory, "ProjectSettings", "QualitySettings.json"));
             dontDestroyScene = new SceneData { handle = nextSceneHandle++, name = "DontDestroyOnLoad", path = "", buildIndex = -1, isLoaded = true };
