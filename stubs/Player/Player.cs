@@ -14,7 +14,7 @@ namespace KosanAdam.Player
     {
         static readonly Vector2 Centre = new Vector2(Screen.width * 0.5f, Screen.height * 0.5f);
 
-        public Player(string prefsFile, RuntimePlatform platform = RuntimePlatform.LinuxPlayer, string webFolder = null) { Engine.Boot(prefsFile, platform, webFolder); }
+        public Player(string prefsFile, RuntimePlatform platform, string webFolder) { Engine.Boot(prefsFile, platform, webFolder); }
 
         public bool Quit => Engine.QuitRequested;
 

@@ -11,8 +11,7 @@ namespace KosanAdam.Player
             string prefs = Environment.GetEnvironmentVariable("KOSANADAM_PREFS")
                 ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "KosanAdam", "PlayerPrefs.json");
             // The platform played as (a RuntimePlatform name) and the folder the web answers from; unset, a Linux player with no network.
-            if (!Enum.TryParse(Environment.GetEnvironmentVariable("KOSANADAM_PLATFORM") ?? "LinuxPlayer", out UnityEngine.RuntimePlatform platform))
-                platform = UnityEngine.RuntimePlatform.LinuxPlayer;
+            var platform = Enum.TryParse(Environment.GetEnvironmentVariable("KOSANADAM_PLATFORM"), out UnityEngine.RuntimePlatform named) ? named : UnityEngine.RuntimePlatform.LinuxPlayer;
             var player = new Player(prefs, platform, Environment.GetEnvironmentVariable("KOSANADAM_WEB"));
             string line;
             while ((line = Console.ReadLine()) != null)

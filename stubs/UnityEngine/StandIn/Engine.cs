@@ -40,7 +40,7 @@ namespace UnityEngine.StandIn
         // Starts the player: fresh objects and clock, PlayerPrefs from the given file, the game's
         // [RuntimeInitializeOnLoadMethod] methods at their load types around the load of scene 0.
         // The player plays as the given platform; with a web folder, requests are answered from it (UnityWebRequest).
-        public static void Boot(string prefsFile, RuntimePlatform platform = RuntimePlatform.LinuxPlayer, string webFolder = null)
+        public static void Boot(string prefsFile, RuntimePlatform platform, string webFolder)
         {
             foreach (SceneData s in new List<SceneData>(loadedScenes)) foreach (GameObject root in s.roots.ToArray()) Object.DestroyImmediate(root);
             liveObjects.Clear(); behaviours.Clear(); pendingStart.Clear(); pendingDestroy.Clear(); destroyLater.Clear();
