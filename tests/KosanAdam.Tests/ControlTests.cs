@@ -39,6 +39,16 @@ namespace KosanAdam.Tests
             Assert.Equal(0f, runner.transform.position.y, 1);
             game.Do("touch", "wait 0.3");
             Assert.True(runner.transform.position.y > 1f);
+            // Crossing onto the next ground piece: the old one ends while the new one already carries the runner.
+            game.Do("wait 1");
+            var ground = GameObject.Find("Ground");
+            Object.Instantiate(ground);
+            game.Do("frames 1");
+            ground.transform.position += Vector3.down * 5f;
+            game.Do("frames 1");
+            Assert.True(runner.IsGrounded);
+            game.Do("tap space", "wait 0.3");
+            Assert.True(runner.transform.position.y > 1f);
         }
 
         [Fact]

@@ -44,6 +44,7 @@ public class PlayerController : MonoBehaviour
     private Animator runnerAnimator;
     private Transform runnerVisual;
     private bool canJump;
+    private int groundContacts;
     private bool running;
     private int currentLane;
     private float startingX;
@@ -414,6 +415,7 @@ public class PlayerController : MonoBehaviour
     {
         if (!collision.gameObject.CompareTag("Ground")) return;
 
+        groundContacts++;
         bool wasAirborne = !canJump;
         canJump = true;
         if (running && wasAirborne && v087Audio != null) v087Audio.PlayLand();
@@ -429,6 +431,7 @@ public class PlayerController : MonoBehaviour
     private void OnCollisionExit(Collision collision)
     {
         if (!collision.gameObject.CompareTag("Ground")) return;
+        if (--groundContacts > 0) return;
 
         canJump = false;
         if (running && runnerAnimator != null)
