@@ -104,7 +104,9 @@ public sealed class KosanAdamV0952TeldavioVisualFit : MonoBehaviour
         float parent = transform.parent ? transform.parent.lossyScale.y : 1f;
         if (Mathf.Abs(parent) < 0.0001f)
             parent = 1f;
-        float targetLocal = originalPosition.y + desired / parent;
+        float targetLocal = Mathf.Clamp(transform.localPosition.y + desired / parent,
+                                        originalPosition.y - maxVisualYOffset / Mathf.Abs(parent),
+                                        originalPosition.y + maxVisualYOffset / Mathf.Abs(parent));
         Vector3 local = transform.localPosition;
         local.y = Mathf.MoveTowards(local.y, targetLocal,
                                     Time.deltaTime * groundCorrectionSpeed);

@@ -112,7 +112,7 @@ public sealed class KosanAdamV0953FootContact : MonoBehaviour
         transform.localPosition=local;
         if(diagnostics&&sliding&&!wasSliding)
             Debug.Log("[KA0953] Slide ground="+groundY.ToString("0.00")+" visibleLower="+visibleLower.ToString("0.00")+" initialDelta="+delta.ToString("0.00"),this);
-        wasSliding=sliding;
+        wasSliding=sliding||wasSliding&&local.y!=desired;
     }
     void OnDisable(){transform.localScale=originalScale;transform.localPosition=originalPosition;calibrated=false;wasSliding=false;}
 }

@@ -101,7 +101,7 @@ public sealed class KosanAdamV0954FootGround : MonoBehaviour
   p.y=Mathf.MoveTowards(p.y,newY,Mathf.Max(0f,Time.deltaTime)*(sliding?slideCorrectionSpeed:standCorrectionSpeed));
   transform.localPosition=p;
   if(diagnostics&&sliding&&!wasSliding)Debug.Log("[KA0954] SLIDE CONTACT floor="+floor.ToString("F2")+" lowest="+lowest.ToString("F2")+" error="+error.ToString("F2")+" offset="+slideGroundOffset.ToString("F3"),this);
-  wasSliding=sliding;
+  wasSliding=sliding||wasSliding&&p.y!=newY;
  }
  void OnDisable(){transform.localPosition=originalPosition;transform.localScale=originalScale;calibrated=false;wasSliding=false;}
 }
