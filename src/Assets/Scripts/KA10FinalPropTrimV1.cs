@@ -10,6 +10,7 @@ public sealed class KA10FinalPropTrimV1 : MonoBehaviour
     float nextScan;
     Material warmLight;
     Material brass;
+    Material simitBrass;
 
     Material CreateMat(Color color)
     {
@@ -83,15 +84,16 @@ public sealed class KA10FinalPropTrimV1 : MonoBehaviour
 
     void MakeSimitDetail(Transform root)
     {
-        if (brass == null) brass = CreateMat(new Color(0.86f, 0.67f, 0.28f));
+        if (simitBrass == null) simitBrass = CreateMat(new Color(0.86f, 0.67f, 0.28f));
         Transform group = Group(root);
-        Sphere(group, "Pirinc_Sus_Sol", new Vector3(-0.63f, 1.66f, -0.87f), new Vector3(0.085f, 0.085f, 0.085f), brass);
-        Sphere(group, "Pirinc_Sus_Sag", new Vector3(0.63f, 1.66f, -0.87f), new Vector3(0.085f, 0.085f, 0.085f), brass);
+        Sphere(group, "Pirinc_Sus_Sol", new Vector3(-0.63f, 1.66f, -0.87f), new Vector3(0.085f, 0.085f, 0.085f), simitBrass);
+        Sphere(group, "Pirinc_Sus_Sag", new Vector3(0.63f, 1.66f, -0.87f), new Vector3(0.085f, 0.085f, 0.085f), simitBrass);
     }
 
     void OnDestroy()
     {
         if (warmLight != null) Destroy(warmLight);
         if (brass != null) Destroy(brass);
+        if (simitBrass != null) Destroy(simitBrass);
     }
 }

@@ -63,6 +63,7 @@ public sealed class KA10FirstRunTutorial : MonoBehaviour
     readonly List<int> rowLeases = new List<int>();
     readonly List<GameObject> props = new List<GameObject>();
     GameObject currentProp;
+    Material hurdleLook, slideBarLook;
 
     GameObject hintRoot; RectTransform hintSafe, hintCard; TextMeshProUGUI hintTitle, hintDetail;
     string hintKey; int hintW = -1, hintH = -1;
@@ -255,7 +256,11 @@ public sealed class KA10FirstRunTutorial : MonoBehaviour
         prop.transform.position = new Vector3(x, groundY + (overhead ? 1.55f : .3f), SpawnZ());
         prop.transform.localScale = overhead ? new Vector3(laneSpacing * .9f, .22f, .35f) : new Vector3(laneSpacing * .8f, .5f, .3f);
         Renderer look = prop.GetComponent<Renderer>();
-        if (look != null) look.material.color = overhead ? new Color(1f, .76f, .08f) : new Color(1f, .47f, .06f);
+        if (look != null)
+        {
+            if (hurdleLook == null) { hurdleLook = new Material(look.sharedMaterial) { color = new Color(1f, .47f, .06f) }; slideBarLook = new Material(look.sharedMaterial) { color = new Color(1f, .76f, .08f) }; }
+            look.sharedMaterial = overhead ? slideBarLook : hurdleLook;
+        }
         KA10TutorialDemoMover mover = prop.AddComponent<KA10TutorialDemoMover>();
         mover.speed = baseSpeed;
         mover.runner = game.player.transform;
@@ -380,5 +385,6 @@ public sealed class KA10FirstRunTutorial : MonoBehaviour
     void OnDestroy()
     {
         if (hintRoot != null) Destroy(hintRoot);
+        if (hurdleLook != null) { Destroy(hurdleLook); Destroy(slideBarLook); }
     }
 }

@@ -57,7 +57,7 @@ public sealed class KA10ReleaseUIFinalV3 : MonoBehaviour
     private bool wasTutorialActive;
     private TMP_Text oldCoinLabel;
 
-    private void Awake()
+    private void OnEnable()
     {
         if (!enabled) return;
         game = GetComponent<GameManager>();
@@ -71,7 +71,7 @@ public sealed class KA10ReleaseUIFinalV3 : MonoBehaviour
         {
             if (c == null || c == this) continue;
             string n = c.GetType().Name;
-            if (n == "KA10FinalReleaseUIV1" || n == "KA10ReleaseUIPolishV2" || n == "KosanAdamV0950bSettingsCompact")
+            if (n == "KA10FinalReleaseUIV1" || n == "KA10ReleaseUIPolishV2" || (n == "KosanAdamV0950bSettingsCompact" && decorateSettings))
                 c.enabled = false;
         }
     }
@@ -502,12 +502,12 @@ public sealed class KA10ReleaseUIFinalV3 : MonoBehaviour
             currentSettings = sc;
             settingsCard = sc as RectTransform;
             KosanAdamV0950bSettingsCompact compact = GetComponent<KosanAdamV0950bSettingsCompact>();
-            if (compact != null) compact.enabled = false;
+            if (compact != null && decorateSettings) compact.enabled = false;
             Transform group = transform.Find("V0941_Settings");
             if (group != null)
             {
                 KosanAdamV0942lResponsiveUI responsive = group.GetComponent<KosanAdamV0942lResponsiveUI>();
-                if (responsive != null) responsive.enabled = false;
+                if (responsive != null && decorateSettings) responsive.enabled = false;
             }
         }
 

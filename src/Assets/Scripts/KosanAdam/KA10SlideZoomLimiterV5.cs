@@ -43,7 +43,7 @@ public sealed class KA10SlideZoomLimiterV5 : MonoBehaviour
         Vector3 c = p + new Vector3(0f, 1.35f, len * .5f - .3f);
         Vector3 h = new Vector3(.95f, 2.05f, len * .5f + .5f);
         int count = Physics.OverlapBoxNonAlloc(c, h, hits, Quaternion.identity, ~0, QueryTriggerInteraction.Collide);
-        if (count >= hits.Length) return false;
+        if (count >= hits.Length) return true;
         for (int i=0;i<count;i++)
         {
             Collider col = hits[i];

@@ -209,7 +209,7 @@ public sealed class KA10ReleaseUIPolishV2 : MonoBehaviour
         (card as RectTransform).anchorMin=new Vector2(.5f,0);(card as RectTransform).anchorMax=new Vector2(.5f,1);(card as RectTransform).pivot=new Vector2(.5f,.5f);(card as RectTransform).anchoredPosition=Vector2.zero;(card as RectTransform).sizeDelta=new Vector2(Mathf.Max(120,menuCard.rect.width)*.96f,0);
         TextMeshProUGUI city=card.Find("Sehir")?.GetComponent<TextMeshProUGUI>();if(city!=null){city.text="İSTİKLAL 3D";city.fontSize=29;}
         TextMeshProUGUI state=card.Find("Durum")?.GetComponent<TextMeshProUGUI>();if(state!=null)state.text="SEÇİLDİ";
-        Image image=card.GetComponent<Image>();if(image!=null)image.color=NavyLight;Glow(card.gameObject,Gold,1.6f);
+        Glow(card.gameObject,Gold,1.6f);Image image=card.GetComponent<Image>();if(image!=null)image.color=NavyLight;
         ScrollRect scroll=raised!=null?raised.GetComponent<ScrollRect>():null;if(scroll!=null){scroll.horizontal=false;scroll.velocity=Vector2.zero;}
     }
 

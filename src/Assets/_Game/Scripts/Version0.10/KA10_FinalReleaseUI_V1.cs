@@ -270,6 +270,6 @@ public sealed class KA10FinalReleaseUIV1 : MonoBehaviour
             Place(Child(resultCard, "RA_EgitimleBasla"), .76f, .470f, cw * .35f, ch * .13f); Place(Child(resultCard, "Settings"), .76f, .290f, cw * .35f, ch * .125f); Place(Child(resultCard, "Close"), .76f, .115f, cw * .33f, ch * .115f);
         }
     }
-    private void OnDisable() { RestoreOldHud(); RestoreTutorialHint(); }
+    private void OnDisable() { RestoreOldHud(); RestoreTutorialHint(); if (hudCanvas != null) hudCanvas.SetActive(false); }
     private void OnDestroy() { RestoreOldHud(); RestoreTutorialHint(); if (hudCanvas != null) Destroy(hudCanvas); }
 }

@@ -463,6 +463,7 @@ public sealed class KosanAdamV0933CameraFocus : MonoBehaviour
         offset = Mathf.Lerp(offset, desiredOffset, blend);
         if (body > 0f) offset = Mathf.Max(offset, (bodyFov - currentBase) * body);
         lastOutput = Mathf.Clamp(currentBase + offset, 28f, 85f);
+        offset = lastOutput - currentBase;
         target.fieldOfView = lastOutput;
     }
 
