@@ -59,7 +59,6 @@ public sealed class KA10ReleaseUIFinalV3 : MonoBehaviour
 
     private void OnEnable()
     {
-        if (!enabled) return;
         game = GetComponent<GameManager>();
         coins = GetComponent<KosanAdamV085CoinSystem>();
         energy = GetComponent<KosanAdamV08EnergySystem>();
