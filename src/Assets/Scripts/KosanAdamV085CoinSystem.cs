@@ -641,7 +641,7 @@ public sealed class KosanAdamV085CoinSystem : MonoBehaviour
 
     private static Mesh coinDiscCylinderMesh;
 
-    // RA26_06_ARA_05 / v8.6.16: a true coin cylinder keeps both faces visible
+    // A true coin cylinder keeps both faces visible
     // while preserving the same coin diameter and the entire gameplay path.
     private static Mesh GetCoinDiscCylinderMesh()
     {
@@ -737,7 +737,7 @@ public sealed class KosanAdamV085CoinSystem : MonoBehaviour
         disc.transform.SetParent(parent, false);
         disc.transform.localPosition = new Vector3(0f, 0f, offset);
         disc.transform.localRotation = Quaternion.Euler(90f, 0f, 0f);
-        // RA26_06_ARA_05 / v8.6.16: a real shared cylinder keeps faces at
+        // A real shared cylinder keeps faces at
         // exactly the same x/z diameter and +-0.03 world depth as the old quad.
         disc.transform.localScale = new Vector3(diameter, 0.06f, diameter);
         disc.GetComponent<MeshFilter>().sharedMesh = GetCoinDiscCylinderMesh();
@@ -746,7 +746,7 @@ public sealed class KosanAdamV085CoinSystem : MonoBehaviour
 
     private void CreateStar(Transform parent, string name, float size, float z, bool reverseWinding)
     {
-        // v8.6.1 AA-01: each panel has its own reversed-winding mesh so every
+        // Each panel has its own reversed-winding mesh so every
         // exposed star face faces the player instead of sharing one reversed
         // mesh between both panels.
         GameObject star = new GameObject(name, typeof(MeshFilter), typeof(MeshRenderer));
