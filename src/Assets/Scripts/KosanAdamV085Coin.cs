@@ -67,8 +67,7 @@ public sealed class KosanAdamV085Coin : MonoBehaviour
 
         if (AllowAirborneAssist && !collected && player != null)
         {
-            PlayerController controller = cachedController;
-            if (controller != null && !controller.IsGrounded && !controller.IsSliding)
+            if (cachedController != null && !cachedController.IsGrounded && !cachedController.IsSliding)
             {
                 float xScan = Mathf.Abs(player.position.x - transform.position.x);
                 float depthScan = Mathf.Abs(player.position.z - transform.position.z);
@@ -80,8 +79,7 @@ public sealed class KosanAdamV085Coin : MonoBehaviour
         }
         if (AllowSlideAssist && !collected && player != null)
         {
-            PlayerController controller = cachedController;
-            if (controller != null && controller.IsSliding)
+            if (cachedController != null && cachedController.IsSliding)
             {
                 float xScan = Mathf.Abs(player.position.x - transform.position.x);
                 float depthScan = Mathf.Abs(player.position.z - transform.position.z);
