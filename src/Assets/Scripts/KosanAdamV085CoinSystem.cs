@@ -551,13 +551,13 @@ public sealed class KosanAdamV085CoinSystem : MonoBehaviour
         if (pickupAudio != null && pickupChime != null)
         {
             pickupAudio.pitch = points >= largeCoinPoints ? 1.25f : 1f;
-            float ka10Pickup = ka10AudioSettings != null
+            float pickupVolume = ka10AudioSettings != null
                 ? ka10AudioSettings.EffectsVolume
                 : PlayerPrefs.GetFloat("KA_V090_EffectsVolume", 1f);
-            ka10Pickup = Mathf.Clamp01(ka10Pickup);
-            if (ka10Pickup > 0.0001f)
+            pickupVolume = Mathf.Clamp01(pickupVolume);
+            if (pickupVolume > 0.0001f)
             {
-                pickupAudio.PlayOneShot(pickupChime, (points >= largeCoinPoints ? 0.85f : 0.6f) * ka10Pickup);
+                pickupAudio.PlayOneShot(pickupChime, (points >= largeCoinPoints ? 0.85f : 0.6f) * pickupVolume);
             }
         }
 
