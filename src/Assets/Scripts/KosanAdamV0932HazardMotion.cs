@@ -30,9 +30,9 @@ public sealed class KosanAdamV0932HazardMotion : MonoBehaviour
         transform.position += Vector3.back * (baseSpeed * Mathf.Max(1f, GameManager.WorldSpeedMultiplier) * Time.deltaTime);
         if (runner == null || transform.position.z >= runner.position.z - 18f) return;
 
-        if (director != null) director.Rc3ForgetRetiredHazard(transform);
+        if (director != null) director.ForgetRetiredHazard(transform);
 
-        if (!RA26PerformanceCoreV1.Rc3RetireHazard(gameObject))
+        if (!RA26PerformanceCoreV1.RetireHazard(gameObject))
             Destroy(gameObject);
     }
 }

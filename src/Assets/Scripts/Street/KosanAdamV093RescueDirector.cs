@@ -163,7 +163,7 @@ public sealed class KosanAdamV093RescueDirector : MonoBehaviour
 
     /// <summary>RA10 calls this when a tram is retired by the reusable rail so
     /// only one tram ever exists in the tunnel. No gameplay rule is added.</summary>
-    public void Rc3ForgetRetiredHazard(Transform root)
+    public void ForgetRetiredHazard(Transform root)
     {
         for (int i = hazards.Count - 1; i >= 0; i--) if (hazards[i].obj == root) hazards.RemoveAt(i);
         if (recentTram == root) recentTram = null;
@@ -356,7 +356,7 @@ public sealed class KosanAdamV093RescueDirector : MonoBehaviour
             int choice = Random.Range(0, 3);
             if (varyClassicObstacles && choice == previousSkin) choice = (choice + 1 + Random.Range(0,2)) % 3;
             previousSkin = choice;
-            GameObject pick = RA26PerformanceCoreV1.Rc3TakeClassic(choice, pos, gameObject.scene);
+            GameObject pick = RA26PerformanceCoreV1.TakeClassic(choice, pos, gameObject.scene);
             if (pick==null) pick=KosanAdamV0934VisibleObstacleFactory.CreateClassic(choice, pos);
             if (pick == null) { skippedWaves++; return; }
             if (choice == 0) visualBarrier++; else if (choice == 1) visualCone++; else visualBin++;
@@ -392,7 +392,7 @@ public sealed class KosanAdamV093RescueDirector : MonoBehaviour
         Vector3 p = spawnPoint.position; p.x += lane * laneSpacing;
         if (useV0934VisibleObstacles)
         {
-            GameObject low = RA26PerformanceCoreV1.Rc3TakeClassic(3, p, gameObject.scene);
+            GameObject low = RA26PerformanceCoreV1.TakeClassic(3, p, gameObject.scene);
             if (low == null) low = KosanAdamV0934VisibleObstacleFactory.CreateLow(p);
             if (low == null) { skippedWaves++; return; }
             var robustLow = low.GetComponent<KosanAdamV0932HazardMotion>(); if (robustLow == null) robustLow = low.AddComponent<KosanAdamV0932HazardMotion>();

@@ -58,18 +58,18 @@ public sealed class RA26PerformanceCoreV1 : MonoBehaviour
 	private int ordinaryVisualReturned;
 	private float nextStatsTime;
 	private static readonly int NpcRoleStateHash = Animator.StringToHash("Base Layer.NpcRole");
-	private const int Rc3IdlePerVariant = 4;
-	private KosanAdamV093RescueDirector rc3Rescue;
-	private readonly Stack<GameObject>[] rc3RootIdle = new Stack<GameObject>[] {
+	private const int IdlePerVariant = 4;
+	private KosanAdamV093RescueDirector rescueDirector;
+	private readonly Stack<GameObject>[] rootIdle = new Stack<GameObject>[] {
 		new Stack<GameObject>(), new Stack<GameObject>(), new Stack<GameObject>(), new Stack<GameObject>()
 	};
-	private readonly Dictionary<int, int> rc3RootLeases = new Dictionary<int, int>();
-	private int rc3RootCreated;
-	private int rc3RootMiss;
-	private int rc3RootReused;
-	private int rc3RootReturned;
-	private int rc3RootDiscarded;
-	private int rc3RootPeak;
+	private readonly Dictionary<int, int> rootLeases = new Dictionary<int, int>();
+	private int rootCreated;
+	private int rootMiss;
+	private int rootReused;
+	private int rootReturned;
+	private int rootDiscarded;
+	private int rootPeak;
 	private readonly Stack<OrdinaryVisual>[] ordinaryVisualIdle = new Stack<OrdinaryVisual>[]
 	{
 		new Stack<OrdinaryVisual>(), new Stack<OrdinaryVisual>(), new Stack<OrdinaryVisual>()
@@ -107,27 +107,27 @@ public sealed class RA26PerformanceCoreV1 : MonoBehaviour
 		public int restoreCount;
 	}
 	public bool V99IsPrewarming => isActiveAndEnabled && v99Prewarming;
-	public static bool Rc3OwnsSkin(KA10EnvironmentV1ObstacleSkin owner)
+	public static bool OwnsSkin(KA10EnvironmentV1ObstacleSkin owner)
 	{
 		return owner != null
 			&& IsRunningIn(owner.gameObject.scene)
 			&& active.skinSettings == owner
-			&& active.rc3Rescue != null
-			&& active.rc3Rescue.isActiveAndEnabled;
+			&& active.rescueDirector != null
+			&& active.rescueDirector.isActiveAndEnabled;
 	}
-	public static string Rc3RootStats
+	public static string RootStats
 	{
 		get
 		{
 			if (active == null || !active.isActiveAndEnabled) return "Core inactive";
 			int idle = 0;
-			foreach (Stack<GameObject> stack in active.rc3RootIdle) idle += stack.Count;
-			return "new=" + active.rc3RootCreated + " miss=" + active.rc3RootMiss + " reuse=" + active.rc3RootReused +
-				" return=" + active.rc3RootReturned + " discard=" + active.rc3RootDiscarded +
-				" active=" + active.rc3RootLeases.Count + " idle=" + idle + " peak=" + active.rc3RootPeak;
+			foreach (Stack<GameObject> stack in active.rootIdle) idle += stack.Count;
+			return "new=" + active.rootCreated + " miss=" + active.rootMiss + " reuse=" + active.rootReused +
+				" return=" + active.rootReturned + " discard=" + active.rootDiscarded +
+				" active=" + active.rootLeases.Count + " idle=" + idle + " peak=" + active.rootPeak;
 		}
 	}
-	public static string Rc3NpcStats
+	public static string NpcStats
 	{
 		get
 		{
@@ -137,7 +137,7 @@ public sealed class RA26PerformanceCoreV1 : MonoBehaviour
 		}
 	}
 
-	public static string Rc3CitizenStats
+	public static string CitizenStats
 	{
 		get
 		{
@@ -147,7 +147,7 @@ public sealed class RA26PerformanceCoreV1 : MonoBehaviour
 		}
 	}
 
-	public static string Rc3SkinStats
+	public static string SkinStats
 	{
 		get
 		{
@@ -157,12 +157,12 @@ public sealed class RA26PerformanceCoreV1 : MonoBehaviour
 		}
 	}
 
-	public static string Rc3SkinOwner
+	public static string SkinOwner
 	{
 		get
 		{
 			if (active == null) return "Core inactive";
-			return Rc3OwnsSkin(active.skinSettings) ? "Birth / " + active.skinSettings.gameObject.name : "Legacy scanner (no unique owner)";
+			return OwnsSkin(active.skinSettings) ? "Birth / " + active.skinSettings.gameObject.name : "Legacy scanner (no unique owner)";
 		}
 	}
 	public static bool IsRunningIn(Scene scene)
@@ -182,7 +182,7 @@ public sealed class RA26PerformanceCoreV1 : MonoBehaviour
 		game = GetComponent<GameManager>();
 		selection = GetComponent<KosanAdamV091CharacterSelection>();
 		npcSettings = GetComponent<KA10NPCSpawnVisualV3>();
-		rc3Rescue = GetComponent<KosanAdamV093RescueDirector>();		skinSettings = null;
+		rescueDirector = GetComponent<KosanAdamV093RescueDirector>();		skinSettings = null;
 		foreach (KA10EnvironmentV1ObstacleSkin candidate in Object.FindObjectsByType<KA10EnvironmentV1ObstacleSkin>(FindObjectsSortMode.None))
 		{
 			if (candidate == null || !candidate.isActiveAndEnabled || candidate.gameObject.scene != gameObject.scene) continue;
@@ -246,13 +246,13 @@ public sealed class RA26PerformanceCoreV1 : MonoBehaviour
 					yield return null;
 				}
 			}
-			if (Rc3OwnsSkin(skinSettings) && rc3Rescue.useV0934VisibleObstacles)
+			if (OwnsSkin(skinSettings) && rescueDirector.useV0934VisibleObstacles)
 			{
-				for (int kind = 0; kind < rc3RootIdle.Length; kind++)
+				for (int kind = 0; kind < rootIdle.Length; kind++)
 				{
 					if (active != this || parking == null || (game != null && game.IsRunning)) yield break;
-					GameObject root = Rc3BuildRoot(kind);
-					if (root != null) rc3RootIdle[kind].Push(root);
+					GameObject root = BuildRoot(kind);
+					if (root != null) rootIdle[kind].Push(root);
 					yield return null;
 				}
 			}
@@ -329,8 +329,8 @@ public sealed class RA26PerformanceCoreV1 : MonoBehaviour
 		npcLeases.Clear(); skinLeases.Clear(); npcIdle.Clear(); skinIdle.Clear();
 		ordinaryVisualLeases.Clear();
 		foreach (Stack<OrdinaryVisual> stack in ordinaryVisualIdle) stack.Clear();
-		rc3RootLeases.Clear();
-		foreach (Stack<GameObject> stack in rc3RootIdle) stack.Clear();
+		rootLeases.Clear();
+		foreach (Stack<GameObject> stack in rootIdle) stack.Clear();
 	}
 
 	public static GameObject TakeOrdinaryPedestrianVisual(KosanAdamV0942sPedestrianFactory.Style style, GameObject root)
@@ -603,7 +603,7 @@ public sealed class RA26PerformanceCoreV1 : MonoBehaviour
 					" controller=" + animator.runtimeAnimatorController.name, this);
 		}
 	}
-	private GameObject Rc3BuildRoot(int kind)
+	private GameObject BuildRoot(int kind)
 	{
 		GameObject root = kind == 3
 			? KosanAdamV0934VisibleObstacleFactory.CreateLow(Vector3.zero)
@@ -614,40 +614,40 @@ public sealed class RA26PerformanceCoreV1 : MonoBehaviour
 		root.transform.SetParent(parking, false);
 		root.AddComponent<KosanAdamV0932HazardMotion>();
 		root.AddComponent<KosanAdamV08ObstaclePass>();
-		rc3RootCreated++;
+		rootCreated++;
 		return root;
 	}
-	public static GameObject Rc3TakeClassic(int kind, Vector3 at, Scene scene)
+	public static GameObject TakeClassic(int kind, Vector3 at, Scene scene)
 	{
-		if (!IsRunningIn(scene) || active.parking == null || active.skinSettings == null || !Rc3OwnsSkin(active.skinSettings)
+		if (!IsRunningIn(scene) || active.parking == null || active.skinSettings == null || !OwnsSkin(active.skinSettings)
 			|| !active.skinSettings.isActiveAndEnabled
 			|| kind < 0 || kind > 3) return null;
-		Stack<GameObject> stack = active.rc3RootIdle[kind];
+		Stack<GameObject> stack = active.rootIdle[kind];
 		GameObject root = null;
 		while (stack.Count > 0 && root == null) root = stack.Pop();
-		if (root == null) { active.rc3RootMiss++; root = active.Rc3BuildRoot(kind); }
-		else active.rc3RootReused++;
+		if (root == null) { active.rootMiss++; root = active.BuildRoot(kind); }
+		else active.rootReused++;
 		if (root == null) return null;
 		root.transform.SetParent(null, false);
 		root.transform.SetPositionAndRotation(at, Quaternion.identity);
 		root.transform.localScale = Vector3.one;
-		active.rc3RootLeases.Add(root.GetInstanceID(), kind);
-		active.rc3RootPeak = Mathf.Max(active.rc3RootPeak, active.rc3RootLeases.Count);
+		active.rootLeases.Add(root.GetInstanceID(), kind);
+		active.rootPeak = Mathf.Max(active.rootPeak, active.rootLeases.Count);
 		root.SetActive(true);
 		return root;
 	}
-	public static bool Rc3RetireHazard(GameObject root)
+	public static bool RetireHazard(GameObject root)
 	{
 		if (root == null || !IsRunningIn(root.scene)) return false;
 		root.SetActive(false);
 		RecycleBeforeDestroy(root);
 		int id = root.GetInstanceID();
 		int kind;
-		if (!active.rc3RootLeases.TryGetValue(id, out kind)) return false;
-		active.rc3RootLeases.Remove(id);
-		active.rc3RootReturned++;
-		Stack<GameObject> stack = active.rc3RootIdle[kind];
-		if (active.parking == null || stack.Count >= Rc3IdlePerVariant) { active.rc3RootDiscarded++; return false; }
+		if (!active.rootLeases.TryGetValue(id, out kind)) return false;
+		active.rootLeases.Remove(id);
+		active.rootReturned++;
+		Stack<GameObject> stack = active.rootIdle[kind];
+		if (active.parking == null || stack.Count >= IdlePerVariant) { active.rootDiscarded++; return false; }
 		root.transform.SetParent(active.parking, false);
 		root.transform.localPosition = Vector3.zero;
 		root.transform.localRotation = Quaternion.identity;

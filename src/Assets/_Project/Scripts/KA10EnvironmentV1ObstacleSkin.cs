@@ -18,7 +18,7 @@ public sealed class KA10EnvironmentV1ObstacleSkin : MonoBehaviour
 
     void Update()
     {
-        if (RA26PerformanceCoreV1.Rc3OwnsSkin(this)) return;
+        if (RA26PerformanceCoreV1.OwnsSkin(this)) return;
         if (!enabledSkins || Time.unscaledTime < nextScan) return;
         nextScan = Time.unscaledTime + Mathf.Max(0.15f, scanInterval);
         GameObject[] obstacles;
@@ -95,7 +95,7 @@ public sealed class KA10EnvironmentV2EarlySkin : MonoBehaviour
 
     void Update()
     {
-        if (RA26PerformanceCoreV1.Rc3OwnsSkin(originalSkin)) return;
+        if (RA26PerformanceCoreV1.OwnsSkin(originalSkin)) return;
         if (originalSkin == null || !originalSkin.enabledSkins || !originalSkin.isActiveAndEnabled) return;
         if (Time.unscaledTime < nextScan) return;
         nextScan = Time.unscaledTime + Mathf.Max(0.04f, updateIntervalSeconds);
