@@ -227,11 +227,11 @@ public sealed class KosanAdamV093RescueDirector : MonoBehaviour
         if (recentTram != null && Mathf.Abs(recentTram.position.z - z) < 9f) { skippedWaves++; waves++; lastWaveTime = Time.time; return; }
 
         bool nearTram = lastTramWave >= 0 && (waves - lastTramWave <= 3);
-        bool needsProofThreeHundredthGate = firstGateDuringFirstLevel && gateCount == 0 && waves >= firstGateWave;
+        bool needsFirstGate = firstGateDuringFirstLevel && gateCount == 0 && waves >= firstGateWave;
         bool regularGateReady = level >= 2 && waves - lastGateWave >= wavesBetweenGates &&
                                 (gateCount == 0 || Random.value < .55f);
         bool gateSlotClear = !HazardNear(0, z, 8f);
-        if (enableOverheadSlideGate && !nearTram && (needsProofThreeHundredthGate || regularGateReady) && gateSlotClear)
+        if (enableOverheadSlideGate && !nearTram && (needsFirstGate || regularGateReady) && gateSlotClear)
         {
             ClearCoinsForGate(0, z, 5.25f);
             SpawnGate(0); lastGateWave = waves; waves++; lastWaveTime = Time.time; return;
@@ -360,9 +360,9 @@ public sealed class KosanAdamV093RescueDirector : MonoBehaviour
             if (pick==null) pick=KosanAdamV0934VisibleObstacleFactory.CreateClassic(choice, pos);
             if (pick == null) { skippedWaves++; return; }
             if (choice == 0) visualBarrier++; else if (choice == 1) visualCone++; else visualBin++;
-            var robust = pick.GetComponent<KosanAdamV0932HazardMotion>();
-            if (robust == null) robust = pick.AddComponent<KosanAdamV0932HazardMotion>();
-            robust.Initialize(player, game, baseSpeed); RegisterEnergy(pick);
+            var motion = pick.GetComponent<KosanAdamV0932HazardMotion>();
+            if (motion == null) motion = pick.AddComponent<KosanAdamV0932HazardMotion>();
+            motion.Initialize(player, game, baseSpeed); RegisterEnergy(pick);
             hazards.Add(new Hazard { obj = pick.transform, lane = lane }); obstacles++; standardCount++; return;
         }
 
@@ -395,8 +395,8 @@ public sealed class KosanAdamV093RescueDirector : MonoBehaviour
             GameObject low = RA26PerformanceCoreV1.TakeClassic(3, p, gameObject.scene);
             if (low == null) low = KosanAdamV0934VisibleObstacleFactory.CreateLow(p);
             if (low == null) { skippedWaves++; return; }
-            var robustLow = low.GetComponent<KosanAdamV0932HazardMotion>(); if (robustLow == null) robustLow = low.AddComponent<KosanAdamV0932HazardMotion>();
-            robustLow.Initialize(player, game, baseSpeed); RegisterEnergy(low); hazards.Add(new Hazard { obj = low.transform, lane = lane }); obstacles++; lowCount++; SpawnLowHurdleJumpRewards(low, lane); return;
+            var motion = low.GetComponent<KosanAdamV0932HazardMotion>(); if (motion == null) motion = low.AddComponent<KosanAdamV0932HazardMotion>();
+            motion.Initialize(player, game, baseSpeed); RegisterEnergy(low); hazards.Add(new Hazard { obj = low.transform, lane = lane }); obstacles++; lowCount++; SpawnLowHurdleJumpRewards(low, lane); return;
         }
 
         GameObject hurdle = new GameObject("V0932A_Alcak_Sarili_Bariyer");
