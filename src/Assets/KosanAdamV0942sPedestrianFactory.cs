@@ -13,9 +13,9 @@ public static class KosanAdamV0942sPedestrianFactory
         Shader shader = Shader.Find("Universal Render Pipeline/Lit"); if (shader == null) shader = Shader.Find("Standard"); if (shader == null) shader = Shader.Find("Sprites/Default");
         Color[] body = { new Color(.20f, .45f, .67f), new Color(.75f, .35f, .49f), new Color(.24f, .58f, .44f) };
         Color[] pants = { new Color(.13f, .19f, .27f), new Color(.30f, .30f, .47f), new Color(.31f, .26f, .21f) };
-        Color[] hair = { new Color(.72f, .48f, .32f), new Color(.92f, .68f, .49f), new Color(.64f, .39f, .24f) };
-        Color[] shoe = { new Color(.13f, .09f, .08f), new Color(.31f, .15f, .08f), new Color(.11f, .10f, .09f) };
-        Color[] colors = { body[style], pants[style], hair[style], shoe[style], new Color(.09f, .12f, .17f), new Color(.95f, .86f, .66f), new Color(.27f, .31f, .35f) };
+        Color[] skin = { new Color(.72f, .48f, .32f), new Color(.92f, .68f, .49f), new Color(.64f, .39f, .24f) };
+        Color[] hair = { new Color(.13f, .09f, .08f), new Color(.31f, .15f, .08f), new Color(.11f, .10f, .09f) };
+        Color[] colors = { body[style], pants[style], skin[style], hair[style], new Color(.09f, .12f, .17f), new Color(.95f, .86f, .66f), new Color(.27f, .31f, .35f) };
         Material m = new Material(shader);
         m.name = "V0942S_Yaya_" + style + "_" + part;
         m.color = colors[part];
