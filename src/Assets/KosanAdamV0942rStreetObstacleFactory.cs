@@ -155,7 +155,7 @@ public static class KosanAdamV0942rStreetObstacleFactory
         Material m = MakeMaterial("V0942r_" + kind + "_" + MatNames[id], c[id], id == 7);
         if (id == 7)
         {
-            string file = kindIndex == 0 ? "Simit" : "Kestane"; Texture2D tex = Resources.Load<Texture2D>("KosanAdam/V0942r/" + file);
+            string file = kind == StreetKind.SimitCart ? "Simit" : "Kestane"; Texture2D tex = Resources.Load<Texture2D>("KosanAdam/V0942r/" + file);
             if (tex != null) { if (m.HasProperty("_BaseMap")) m.SetTexture("_BaseMap", tex); if (m.HasProperty("_MainTex")) m.SetTexture("_MainTex", tex); }
         }
         materialCache[kindIndex, id] = m; return m;
@@ -180,7 +180,7 @@ public static class KosanAdamV0942rStreetObstacleFactory
             trigger.center = new Vector3(0f, .76f, 0f);
             trigger.size = new Vector3(1.48f, 2.68f, 1.91f);
         }
-        if ((int)kind == 0 && KA10IstiklalRefineV1.TrySimit(root)) return root; Mesh[] meshes = meshCache[index];
+        if (kind == StreetKind.SimitCart && KA10IstiklalRefineV1.TrySimit(root)) return root; Mesh[] meshes = meshCache[index];
         for (int p = 0; p < meshes.Length; p++) if (meshes[p] != null) { GameObject go = new GameObject("Art_" + MatNames[p]); go.transform.SetParent(root.transform, false); go.AddComponent<MeshFilter>().sharedMesh = meshes[p]; MeshRenderer r = go.AddComponent<MeshRenderer>(); r.sharedMaterial = GetMaterial(kind, p); r.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off; r.receiveShadows = false; }
         return root;
     }

@@ -90,7 +90,7 @@ public static class KosanAdamV0942sPedestrianFactory
             // A grey waist band for the walker style.
             Piece(body, "Kemer", PrimitiveType.Cube, new Vector3(0f, .19f, 0f), new Vector3(.51f, .08f, .34f), Mat(styleIndex, 6));
         }
-        if (styleIndex == 0)
+        if (style == Style.Commuter)
             Piece(body, "Omuz_Cantasi", PrimitiveType.Cube, new Vector3(-.41f, .34f, .02f), new Vector3(.19f, .32f, .32f), Mat(styleIndex, 6));
         Transform[] leg = new Transform[2], arm = new Transform[2];
         for (int part = 0; part < 2; part++)
