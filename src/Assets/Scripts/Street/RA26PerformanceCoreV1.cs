@@ -562,7 +562,7 @@ public sealed class RA26PerformanceCoreV1 : MonoBehaviour
 			bool controllerHasExplicitClip = false;
 			foreach (AnimationClip owned in animator.runtimeAnimatorController.animationClips)
 				if (owned == clip) { controllerHasExplicitClip = true; break; }
-			if (!controllerHasExplicitClip || !animator.HasState(0, Animator.StringToHash("Base Layer.NpcRole")))
+			if (!controllerHasExplicitClip || !animator.HasState(0, NpcRoleStateHash))
 				throw new System.InvalidOperationException("NpcRole controller / clip not configured: " + def.id);
 			NpcAnimatorPlan plan = new NpcAnimatorPlan
 			{
@@ -582,7 +582,6 @@ public sealed class RA26PerformanceCoreV1 : MonoBehaviour
 	private void StartNpcAnimation(NpcVisual visual)
 	{
 		if (visual.animationPlans == null) return;
-		int state = Animator.StringToHash("Base Layer.NpcRole");
 		foreach (NpcAnimatorPlan plan in visual.animationPlans)
 		{
 			Animator animator = plan.animator;
@@ -590,14 +589,14 @@ public sealed class RA26PerformanceCoreV1 : MonoBehaviour
 			animator.enabled = true;
 			animator.applyRootMotion = false;
 			animator.updateMode = AnimatorUpdateMode.Normal;
-			if (!animator.HasState(0, state))
+			if (!animator.HasState(0, NpcRoleStateHash))
 			{
 				Debug.LogError("[RA26 NPC] NpcRole state missing: " + visual.id, animator);
 				animator.enabled = false;
 				continue;
 			}
 			animator.speed = plan.speed;
-			animator.Play(state, 0, 0f);
+			animator.Play(NpcRoleStateHash, 0, 0f);
 			if (Debug.isDebugBuild && npcWalkDiagnostics)
 				Debug.Log("[RA26 NPC] Role start id=" + visual.id + " motion=" + plan.mode +
 					" controller=" + animator.runtimeAnimatorController.name, this);
