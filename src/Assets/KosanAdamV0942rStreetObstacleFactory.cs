@@ -108,8 +108,8 @@ public static class KosanAdamV0942rStreetObstacleFactory
             for (int strip = -3; strip <= 3; strip++)
             {
                 // Alternating awning and cream stripes across the roof.
-                float z = strip * .19f;
-                groups[strip % 2 == 0 ? 3 : 2].Box(z, 1.65f, 0f, .185f, .090f, 1.86f);
+                float x = strip * .19f;
+                groups[strip % 2 == 0 ? 3 : 2].Box(x, 1.65f, 0f, .185f, .090f, 1.86f);
             }
             groups[4].Box(0f, 1.12f, -.86f, 1.27f, .41f, .09f);
             groups[7].Front(0f, 1.12f, -.918f, 1.16f, .32f);

@@ -175,9 +175,9 @@ public static class KosanAdamV0942jTramFactory
         // Kavisli çatı şeritleri ve klasik pantograf paketi.
         for (int k = -2; k <= 2; k++)
         {
-            float z = k * .295f;
-            float flair = .12f * (1f - Mathf.Abs(k) / 2f);
-            b[2].Box(z, 2.87f + flair, 0f, .32f, .13f, 4.55f);
+            float x = k * .295f;
+            float rise = .12f * (1f - Mathf.Abs(k) / 2f);
+            b[2].Box(x, 2.87f + rise, 0f, .32f, .13f, 4.55f);
         }
         b[5].Box(0, 3.12f, .05f, .11f, .42f, .14f);
         b[5].Box(0, 3.42f, -.22f, .08f, .68f, .09f);
