@@ -68,15 +68,15 @@ public sealed class KA10TrackTramVisual : MonoBehaviour
                 if(span>=3f && span<=5.5f){ targetHeight=span; contact=true; }
             }
         }
-        var parentScale=visual.transform.localScale; var oldPosition=visual.transform.position;
-        var delta=new Vector3(targetWidth/before.size.x,targetHeight/before.size.y,targetLength/before.size.z);
-        if(!Finite(delta.x) || !Finite(delta.y) || !Finite(delta.z) || delta.x<.4f || delta.y<.4f || delta.z<.4f || delta.x>3f || delta.y>3f || delta.z>3f) { contact=false; return false; }
-        visual.transform.localScale=Vector3.Scale(parentScale,delta);
-        Bounds sized; if(!VisualBounds(visual,out sized)) { visual.transform.localScale=parentScale; contact=false; return false; }
+        var oldScale=visual.transform.localScale; var oldPosition=visual.transform.position;
+        var factor=new Vector3(targetWidth/before.size.x,targetHeight/before.size.y,targetLength/before.size.z);
+        if(!Finite(factor.x) || !Finite(factor.y) || !Finite(factor.z) || factor.x<.4f || factor.y<.4f || factor.z<.4f || factor.x>3f || factor.y>3f || factor.z>3f) { contact=false; return false; }
+        visual.transform.localScale=Vector3.Scale(oldScale,factor);
+        Bounds sized; if(!VisualBounds(visual,out sized)) { visual.transform.localScale=oldScale; contact=false; return false; }
         var correction=new Vector3(before.center.x-sized.center.x,railY-sized.min.y,before.center.z-sized.center.z);
-        if(!Finite(correction.y) || Mathf.Abs(correction.y)>3f) { visual.transform.localScale=parentScale; visual.transform.position=oldPosition; contact=false; return false; }
+        if(!Finite(correction.y) || Mathf.Abs(correction.y)>3f) { visual.transform.localScale=oldScale; visual.transform.position=oldPosition; contact=false; return false; }
         visual.transform.position+=correction;
-        Bounds after; if(!VisualBounds(visual,out after)) { visual.transform.localScale=parentScale; visual.transform.position=oldPosition; contact=false; return false; }
+        Bounds after; if(!VisualBounds(visual,out after)) { visual.transform.localScale=oldScale; visual.transform.position=oldPosition; contact=false; return false; }
         actual=after.size;
         contact=contact && Mathf.Abs(after.max.y-wireY)<.025f;
         return true;
