@@ -36,11 +36,11 @@ public sealed class KA10FinalPropTrimV1 : MonoBehaviour
         var manager = GetComponent<GameManager>();
         if (manager == null || !manager.IsRunning || Time.time < nextScan) return;
         nextScan = Time.time + scanInterval;
-        var walkers = Object.FindObjectsByType<KosanAdamV0932HazardMotion>(FindObjectsSortMode.None);
-        foreach (var walker in walkers)
+        var hazards = Object.FindObjectsByType<KosanAdamV0932HazardMotion>(FindObjectsSortMode.None);
+        foreach (var hazard in hazards)
         {
-            if (walker == null || walker.gameObject == null) continue;
-            Transform root = walker.transform;
+            if (hazard == null || hazard.gameObject == null) continue;
+            Transform root = hazard.transform;
             if (root.Find("KA10_FINAL_Detay") != null) continue;
             if (brightenTramLights && root.name.StartsWith("V0942J_NOSTALJIK")) MakeTramDetail(root);
             else if (highlightSimitAwning && root.name.StartsWith("V0942R_SIMITCI")) MakeSimitDetail(root);
