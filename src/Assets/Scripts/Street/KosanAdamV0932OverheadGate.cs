@@ -26,11 +26,11 @@ public static class KosanAdamV0963StableHeight
         if (animator == null || !animator.isInitialized || animator.avatar == null || !animator.avatar.isValid || !animator.avatar.isHuman) return false;
         Transform hips = animator.GetBoneTransform(HumanBodyBones.Hips);
         Transform head = animator.GetBoneTransform(HumanBodyBones.Head);
-        Transform foot = animator.GetBoneTransform(HumanBodyBones.LeftFoot);
+        Transform leftFoot = animator.GetBoneTransform(HumanBodyBones.LeftFoot);
         Transform rightFoot = animator.GetBoneTransform(HumanBodyBones.RightFoot);
-        if (hips == null || head == null || (foot == null && rightFoot == null)) return false;
-        float upper = ChainLength(head, hips); float lowerA = ChainLength(foot, hips); float lowerB = ChainLength(rightFoot, hips);
-        float lower = Mathf.Max(lowerA, lowerB); if (upper <= 0f || lower <= 0f) return false;
+        if (hips == null || head == null || (leftFoot == null && rightFoot == null)) return false;
+        float upper = ChainLength(head, hips); float leftLower = ChainLength(leftFoot, hips); float rightLower = ChainLength(rightFoot, hips);
+        float lower = Mathf.Max(leftLower, rightLower); if (upper <= 0f || lower <= 0f) return false;
         worldMeters = (upper + lower) * 1.06f;
         return worldMeters > 0.1f && worldMeters < 30f && !float.IsNaN(worldMeters) && !float.IsInfinity(worldMeters);
     }
