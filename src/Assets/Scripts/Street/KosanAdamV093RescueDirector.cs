@@ -163,7 +163,7 @@ public sealed class KosanAdamV093RescueDirector : MonoBehaviour
 
     /// <summary>RA10 calls this when a tram is retired by the reusable rail so
     /// only one tram ever exists in the tunnel. No gameplay rule is added.</summary>
-    public void Rc3ForgetRetiredHazard(Transform root)
+    public void ForgetRetiredHazard(Transform root)
     {
         for (int i = hazards.Count - 1; i >= 0; i--) if (hazards[i].obj == root) hazards.RemoveAt(i);
         if (recentTram == root) recentTram = null;
@@ -227,11 +227,11 @@ public sealed class KosanAdamV093RescueDirector : MonoBehaviour
         if (recentTram != null && Mathf.Abs(recentTram.position.z - z) < 9f) { skippedWaves++; waves++; lastWaveTime = Time.time; return; }
 
         bool nearTram = lastTramWave >= 0 && (waves - lastTramWave <= 3);
-        bool needsProofThreeHundredthGate = firstGateDuringFirstLevel && gateCount == 0 && waves >= firstGateWave;
+        bool needsFirstGate = firstGateDuringFirstLevel && gateCount == 0 && waves >= firstGateWave;
         bool regularGateReady = level >= 2 && waves - lastGateWave >= wavesBetweenGates &&
                                 (gateCount == 0 || Random.value < .55f);
         bool gateSlotClear = !HazardNear(0, z, 8f);
-        if (enableOverheadSlideGate && !nearTram && (needsProofThreeHundredthGate || regularGateReady) && gateSlotClear)
+        if (enableOverheadSlideGate && !nearTram && (needsFirstGate || regularGateReady) && gateSlotClear)
         {
             ClearCoinsForGate(0, z, 5.25f);
             SpawnGate(0); lastGateWave = waves; waves++; lastWaveTime = Time.time; return;
@@ -356,13 +356,13 @@ public sealed class KosanAdamV093RescueDirector : MonoBehaviour
             int choice = Random.Range(0, 3);
             if (varyClassicObstacles && choice == previousSkin) choice = (choice + 1 + Random.Range(0,2)) % 3;
             previousSkin = choice;
-            GameObject pick = RA26PerformanceCoreV1.Rc3TakeClassic(choice, pos, gameObject.scene);
+            GameObject pick = RA26PerformanceCoreV1.TakeClassic(choice, pos, gameObject.scene);
             if (pick==null) pick=KosanAdamV0934VisibleObstacleFactory.CreateClassic(choice, pos);
             if (pick == null) { skippedWaves++; return; }
             if (choice == 0) visualBarrier++; else if (choice == 1) visualCone++; else visualBin++;
-            var robust = pick.GetComponent<KosanAdamV0932HazardMotion>();
-            if (robust == null) robust = pick.AddComponent<KosanAdamV0932HazardMotion>();
-            robust.Initialize(player, game, baseSpeed); RegisterEnergy(pick);
+            var motion = pick.GetComponent<KosanAdamV0932HazardMotion>();
+            if (motion == null) motion = pick.AddComponent<KosanAdamV0932HazardMotion>();
+            motion.Initialize(player, game, baseSpeed); RegisterEnergy(pick);
             hazards.Add(new Hazard { obj = pick.transform, lane = lane }); obstacles++; standardCount++; return;
         }
 
@@ -392,11 +392,11 @@ public sealed class KosanAdamV093RescueDirector : MonoBehaviour
         Vector3 p = spawnPoint.position; p.x += lane * laneSpacing;
         if (useV0934VisibleObstacles)
         {
-            GameObject low = RA26PerformanceCoreV1.Rc3TakeClassic(3, p, gameObject.scene);
+            GameObject low = RA26PerformanceCoreV1.TakeClassic(3, p, gameObject.scene);
             if (low == null) low = KosanAdamV0934VisibleObstacleFactory.CreateLow(p);
             if (low == null) { skippedWaves++; return; }
-            var robustLow = low.GetComponent<KosanAdamV0932HazardMotion>(); if (robustLow == null) robustLow = low.AddComponent<KosanAdamV0932HazardMotion>();
-            robustLow.Initialize(player, game, baseSpeed); RegisterEnergy(low); hazards.Add(new Hazard { obj = low.transform, lane = lane }); obstacles++; lowCount++; SpawnLowHurdleJumpRewards(low, lane); return;
+            var motion = low.GetComponent<KosanAdamV0932HazardMotion>(); if (motion == null) motion = low.AddComponent<KosanAdamV0932HazardMotion>();
+            motion.Initialize(player, game, baseSpeed); RegisterEnergy(low); hazards.Add(new Hazard { obj = low.transform, lane = lane }); obstacles++; lowCount++; SpawnLowHurdleJumpRewards(low, lane); return;
         }
 
         GameObject hurdle = new GameObject("V0932A_Alcak_Sarili_Bariyer");
