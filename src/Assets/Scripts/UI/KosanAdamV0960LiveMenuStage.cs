@@ -1,5 +1,5 @@
 // ============================================================================
-//  KosanAdamV0960Menu.cs
+//  KosanAdamV0960LiveMenuStage.cs
 //  KOŞAN ADAM — V0.9.60 / 0.9.61 live title-menu characters
 //
 //  The V0.9.59 low-angle camera exposed that its billboard SpriteManager
