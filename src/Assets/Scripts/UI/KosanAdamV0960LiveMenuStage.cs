@@ -418,8 +418,8 @@ public sealed class KosanAdamV0960LiveMenuStage : MonoBehaviour
         p.y = y;
         // Default: one lane per slot around the street centre.
         PlayerController pc = game.player.GetComponent<PlayerController>();
-        float base73Spacing = 2.0f;
-        float spacing = pc != null ? Mathf.Max(1f, pc.laneSpacing) : base73Spacing;
+        float defaultSpacing = 2.0f;
+        float spacing = pc != null ? Mathf.Max(1f, pc.laneSpacing) : defaultSpacing;
         float centreX = StreetCenterX(game.player.transform.position, spacing);
         p.x = centreX + (slot - 1) * spacing;
         if (menuCamera == null) return p;
@@ -443,17 +443,17 @@ public sealed class KosanAdamV0960LiveMenuStage : MonoBehaviour
             // Compute lateral member spacing after the depth adjustment and
             // clamp it to a range so two figures cannot overlap or be thrown
             // far outside the frame.
-            float worldPerScreenPixel = spacing;
+            float lateralSpacing = spacing;
             float pixelPerWorld = Mathf.Abs(
                 menuCamera.WorldToScreenPoint(anchorWorld + Vector3.right).x -
                 menuCamera.WorldToScreenPoint(anchorWorld).x);
             if (pixelPerWorld > 0.01f)
             {
                 float desiredLateralPixels = LayoutSafeArea.width * 0.215f;
-                worldPerScreenPixel = Mathf.Min(spacing,
+                lateralSpacing = Mathf.Min(spacing,
                     Mathf.Max(spacing * 0.62f, desiredLateralPixels / pixelPerWorld));
             }
-            return anchorWorld + Vector3.right * ((slot - 1) * worldPerScreenPixel);
+            return anchorWorld + Vector3.right * ((slot - 1) * lateralSpacing);
         }
         Vector2 screenFoot = MenuFootScreen(slot);
         Ray ray = menuCamera.ScreenPointToRay(new Vector3(screenFoot.x, screenFoot.y, 0f));
@@ -762,8 +762,8 @@ public sealed class KosanAdamV0960LiveMenuStage : MonoBehaviour
                 float selectedBoost = i == 1 ? SelectedBoost : 1f;
                 float desiredTotalPx = maxSlotHeight * (target / 1.72f) *
                                        designScale * selectedBoost;
-                float maxWorldHeight = h * 0.40f;
-                desiredTotalPx = Mathf.Min(desiredTotalPx, maxWorldHeight);
+                float maxTotalPx = h * 0.40f;
+                desiredTotalPx = Mathf.Min(desiredTotalPx, maxTotalPx);
                 // A valid but non-humanoid avatar is treated as a generic role.
                 Animator menuAnimator = s.actor.GetComponentInChildren<Animator>(true);
                 bool genericMenuRole = menuAnimator != null && menuAnimator.avatar != null &&
