@@ -87,7 +87,7 @@ public sealed class KA10TrackBinder : MonoBehaviour
                 if(!c.gameObject.activeInHierarchy && !(c is PlayerController)) continue;
                 var f=c.GetType().GetField(s.fieldName,BindingFlags.Instance|BindingFlags.Public|BindingFlags.NonPublic);
                 if(f==null || f.IsStatic || f.IsInitOnly || f.IsLiteral) continue;
-                try { object o=Parse(f.FieldType,s); f.SetValue(c,o); applied=true; }
+                try { f.SetValue(c,Parse(f.FieldType,s)); applied=true; }
                 catch(Exception e){ if(showWarnings) Debug.LogWarning("[KA10 Panel] Uygulanamadi: "+s.componentType+"."+s.fieldName+" / "+e.Message,this); }
             }
             if(!applied && showWarnings) Debug.LogWarning("[KA10 Panel] Hedef script/alan bulunamadi: "+s.componentType+"."+s.fieldName,this);

@@ -94,35 +94,34 @@ public sealed class KosanAdamV0942lResponsiveUI : MonoBehaviour
         var card=Rect(safe,"ResultPanel/PremiumResultCard");
         if(card==null) return;
         Place(card,.5f,.5f,Mathf.Min(land?1430f:920f,w*(land?.89f:.95f)),Mathf.Min(land?830f:1340f,h*(land?.91f:.82f)));
-        var c=card;
         if(!land)
         {
-            Anchors(Rect(c,"Heading"),.04f,.87f,.96f,.96f);
-            Anchors(Rect(c,"Subheading"),.07f,.79f,.93f,.85f);
-            Anchors(Rect(c,"ScoreTitle"),.16f,.705f,.84f,.765f);
-            Anchors(Rect(c,"FinalScore"),.06f,.595f,.94f,.715f);
-            Place(Rect(c,"Stat_GEÇİLEN ENGEL"),.275f,.51f,Mathf.Min(376f,card.sizeDelta.x*.42f),155f);
-            Place(Rect(c,"Stat_EN İYİ PUAN"),.725f,.51f,Mathf.Min(376f,card.sizeDelta.x*.42f),155f);
-            Place(Rect(c,"CoinStat"),.5f,.365f,Mathf.Min(790f,card.sizeDelta.x*.88f),106f);
-            Place(Rect(c,"Replay"),.5f,.232f,Mathf.Min(730f,card.sizeDelta.x*.84f),112f);
-            Place(Rect(c,"Settings"),.5f,.130f,Mathf.Min(590f,card.sizeDelta.x*.73f),84f);
-            Place(Rect(c,"Close"),.5f,.053f,Mathf.Min(500f,card.sizeDelta.x*.64f),72f);
-            if(Rect(c,"Exit")!=null){Place(Rect(c,"Close"),.28f,.053f,card.sizeDelta.x*.40f,72f);Place(Rect(c,"Exit"),.72f,.053f,card.sizeDelta.x*.40f,72f);}
+            Anchors(Rect(card,"Heading"),.04f,.87f,.96f,.96f);
+            Anchors(Rect(card,"Subheading"),.07f,.79f,.93f,.85f);
+            Anchors(Rect(card,"ScoreTitle"),.16f,.705f,.84f,.765f);
+            Anchors(Rect(card,"FinalScore"),.06f,.595f,.94f,.715f);
+            Place(Rect(card,"Stat_GEÇİLEN ENGEL"),.275f,.51f,Mathf.Min(376f,card.sizeDelta.x*.42f),155f);
+            Place(Rect(card,"Stat_EN İYİ PUAN"),.725f,.51f,Mathf.Min(376f,card.sizeDelta.x*.42f),155f);
+            Place(Rect(card,"CoinStat"),.5f,.365f,Mathf.Min(790f,card.sizeDelta.x*.88f),106f);
+            Place(Rect(card,"Replay"),.5f,.232f,Mathf.Min(730f,card.sizeDelta.x*.84f),112f);
+            Place(Rect(card,"Settings"),.5f,.130f,Mathf.Min(590f,card.sizeDelta.x*.73f),84f);
+            Place(Rect(card,"Close"),.5f,.053f,Mathf.Min(500f,card.sizeDelta.x*.64f),72f);
+            if(Rect(card,"Exit")!=null){Place(Rect(card,"Close"),.28f,.053f,card.sizeDelta.x*.40f,72f);Place(Rect(card,"Exit"),.72f,.053f,card.sizeDelta.x*.40f,72f);}
         }
         else
         {
-            Anchors(Rect(c,"Heading"),.06f,.84f,.94f,.96f);
-            Anchors(Rect(c,"Subheading"),.53f,.77f,.96f,.85f);
-            Anchors(Rect(c,"ScoreTitle"),.09f,.70f,.48f,.80f);
-            Anchors(Rect(c,"FinalScore"),.06f,.47f,.49f,.72f);
-            Place(Rect(c,"Stat_GEÇİLEN ENGEL"),.170f,.39f,Mathf.Min(300f,card.sizeDelta.x*.22f),115f);
-            Place(Rect(c,"Stat_EN İYİ PUAN"),.425f,.39f,Mathf.Min(300f,card.sizeDelta.x*.22f),115f);
-            Place(Rect(c,"CoinStat"),.295f,.170f,Mathf.Min(690f,card.sizeDelta.x*.47f),100f);
+            Anchors(Rect(card,"Heading"),.06f,.84f,.94f,.96f);
+            Anchors(Rect(card,"Subheading"),.53f,.77f,.96f,.85f);
+            Anchors(Rect(card,"ScoreTitle"),.09f,.70f,.48f,.80f);
+            Anchors(Rect(card,"FinalScore"),.06f,.47f,.49f,.72f);
+            Place(Rect(card,"Stat_GEÇİLEN ENGEL"),.170f,.39f,Mathf.Min(300f,card.sizeDelta.x*.22f),115f);
+            Place(Rect(card,"Stat_EN İYİ PUAN"),.425f,.39f,Mathf.Min(300f,card.sizeDelta.x*.22f),115f);
+            Place(Rect(card,"CoinStat"),.295f,.170f,Mathf.Min(690f,card.sizeDelta.x*.47f),100f);
             // G\u00f6rselde Tekrar Oyna, Ayarlar ve Ana Ekran/\u00c7\u0131k sa\u011f panelde istiflenir.
-            Place(Rect(c,"Replay"),.760f,.640f,Mathf.Min(500f,card.sizeDelta.x*.35f),115f);
-            Place(Rect(c,"Settings"),.760f,.430f,Mathf.Min(500f,card.sizeDelta.x*.35f),100f);
-            Place(Rect(c,"Close"),.760f,.230f,Mathf.Min(440f,card.sizeDelta.x*.30f),94f);
-            if(Rect(c,"Exit")!=null){Place(Rect(c,"Close"),.760f,.28f,Mathf.Min(440f,card.sizeDelta.x*.30f),80f);Place(Rect(c,"Exit"),.760f,.13f,Mathf.Min(440f,card.sizeDelta.x*.30f),80f);}
+            Place(Rect(card,"Replay"),.760f,.640f,Mathf.Min(500f,card.sizeDelta.x*.35f),115f);
+            Place(Rect(card,"Settings"),.760f,.430f,Mathf.Min(500f,card.sizeDelta.x*.35f),100f);
+            Place(Rect(card,"Close"),.760f,.230f,Mathf.Min(440f,card.sizeDelta.x*.30f),94f);
+            if(Rect(card,"Exit")!=null){Place(Rect(card,"Close"),.760f,.28f,Mathf.Min(440f,card.sizeDelta.x*.30f),80f);Place(Rect(card,"Exit"),.760f,.13f,Mathf.Min(440f,card.sizeDelta.x*.30f),80f);}
         }
     }
 

@@ -249,7 +249,7 @@ public sealed class KosanAdamV0960LiveMenuStage : MonoBehaviour
     {
         get
         {
-            float boost = Mathf.Clamp((float)(config != null ? config.menuSelectedBoost : 1.10), 1f, 1.20f);
+            float boost = Mathf.Clamp(config != null ? config.menuSelectedBoost : 1.10f, 1f, 1.20f);
             if (gameObject.scene.name != "Game_istiklal3d") return boost;
             return Mathf.Min(1.3f, boost * 1.12f);
         }
