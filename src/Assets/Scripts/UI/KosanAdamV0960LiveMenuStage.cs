@@ -481,7 +481,7 @@ public sealed class KosanAdamV0960LiveMenuStage : MonoBehaviour
     }
 
     /// <summary>Diagnostic/visual rectangle of one actual live actor.</summary>
-    public bool TryGetG1ActorScreenRect(int slot, out Rect rect)
+    public bool TryGetActorScreenRect(int slot, out Rect rect)
     {
         rect = default(Rect);
         if (!menuVisible || menuCamera == null || slot < 0 || slot >= slots.Length || slots[slot].actor == null) return false;
