@@ -49,7 +49,7 @@ public sealed class KosanAdamV0960LiveMenuStage : MonoBehaviour
     private Quaternion[] canonicalFacings;
     private readonly Slot[] slots = { new Slot(), new Slot(), new Slot() };
 
-    private int ka10AppliedMenuRevision = -1;
+    private int appliedLayoutRevision = -1;
     private float lastMenuPanX = float.NaN;
 
     private Camera menuCamera;
@@ -817,7 +817,7 @@ public sealed class KosanAdamV0960LiveMenuStage : MonoBehaviour
         lastSafeArea = Screen.safeArea;
         lastSideRatio = SideRatio;
         lastCenterRatio = CenterRatio;
-        ka10AppliedMenuRevision = KA10MenuLayoutSettings.Active != null
+        appliedLayoutRevision = KA10MenuLayoutSettings.Active != null
             ? KA10MenuLayoutSettings.Active.revision : -1;
     }
 
@@ -911,7 +911,7 @@ public sealed class KosanAdamV0960LiveMenuStage : MonoBehaviour
         PositionSelectionHighlight(spacing);
         if (layoutDirty || lastWidth != Screen.width || lastHeight != Screen.height || lastSafeArea != Screen.safeArea ||
             Mathf.Abs(lastSideRatio - SideRatio) > 0.001f || Mathf.Abs(lastCenterRatio - CenterRatio) > 0.001f ||
-            (KA10MenuLayoutSettings.Active != null && KA10MenuLayoutSettings.Active.revision != ka10AppliedMenuRevision))
+            (KA10MenuLayoutSettings.Active != null && KA10MenuLayoutSettings.Active.revision != appliedLayoutRevision))
             ApplyScreenPresentation(spacing);
     }
 
