@@ -1,5 +1,5 @@
 // ============================================================================
-//  KosanAdamV0960Menu.cs
+//  KosanAdamV0960LiveMenuStage.cs
 //  KOŞAN ADAM — V0.9.60 / 0.9.61 live title-menu characters
 //
 //  The V0.9.59 low-angle camera exposed that its billboard SpriteManager
@@ -49,7 +49,7 @@ public sealed class KosanAdamV0960LiveMenuStage : MonoBehaviour
     private Quaternion[] canonicalFacings;
     private readonly Slot[] slots = { new Slot(), new Slot(), new Slot() };
 
-    private int ka10AppliedMenuRevision = -1;
+    private int appliedLayoutRevision = -1;
     private float lastMenuPanX = float.NaN;
 
     private Camera menuCamera;
@@ -249,7 +249,7 @@ public sealed class KosanAdamV0960LiveMenuStage : MonoBehaviour
     {
         get
         {
-            float boost = Mathf.Clamp((float)(config != null ? config.menuSelectedBoost : 1.10), 1f, 1.20f);
+            float boost = Mathf.Clamp(config != null ? config.menuSelectedBoost : 1.10f, 1f, 1.20f);
             if (gameObject.scene.name != "Game_istiklal3d") return boost;
             return Mathf.Min(1.3f, boost * 1.12f);
         }
@@ -418,8 +418,8 @@ public sealed class KosanAdamV0960LiveMenuStage : MonoBehaviour
         p.y = y;
         // Default: one lane per slot around the street centre.
         PlayerController pc = game.player.GetComponent<PlayerController>();
-        float base73Spacing = 2.0f;
-        float spacing = pc != null ? Mathf.Max(1f, pc.laneSpacing) : base73Spacing;
+        float defaultSpacing = 2.0f;
+        float spacing = pc != null ? Mathf.Max(1f, pc.laneSpacing) : defaultSpacing;
         float centreX = StreetCenterX(game.player.transform.position, spacing);
         p.x = centreX + (slot - 1) * spacing;
         if (menuCamera == null) return p;
@@ -443,17 +443,17 @@ public sealed class KosanAdamV0960LiveMenuStage : MonoBehaviour
             // Compute lateral member spacing after the depth adjustment and
             // clamp it to a range so two figures cannot overlap or be thrown
             // far outside the frame.
-            float worldPerScreenPixel = spacing;
+            float lateralSpacing = spacing;
             float pixelPerWorld = Mathf.Abs(
                 menuCamera.WorldToScreenPoint(anchorWorld + Vector3.right).x -
                 menuCamera.WorldToScreenPoint(anchorWorld).x);
             if (pixelPerWorld > 0.01f)
             {
                 float desiredLateralPixels = LayoutSafeArea.width * 0.215f;
-                worldPerScreenPixel = Mathf.Min(spacing,
+                lateralSpacing = Mathf.Min(spacing,
                     Mathf.Max(spacing * 0.62f, desiredLateralPixels / pixelPerWorld));
             }
-            return anchorWorld + Vector3.right * ((slot - 1) * worldPerScreenPixel);
+            return anchorWorld + Vector3.right * ((slot - 1) * lateralSpacing);
         }
         Vector2 screenFoot = MenuFootScreen(slot);
         Ray ray = menuCamera.ScreenPointToRay(new Vector3(screenFoot.x, screenFoot.y, 0f));
@@ -481,7 +481,7 @@ public sealed class KosanAdamV0960LiveMenuStage : MonoBehaviour
     }
 
     /// <summary>Diagnostic/visual rectangle of one actual live actor.</summary>
-    public bool TryGetG1ActorScreenRect(int slot, out Rect rect)
+    public bool TryGetActorScreenRect(int slot, out Rect rect)
     {
         rect = default(Rect);
         if (!menuVisible || menuCamera == null || slot < 0 || slot >= slots.Length || slots[slot].actor == null) return false;
@@ -762,8 +762,8 @@ public sealed class KosanAdamV0960LiveMenuStage : MonoBehaviour
                 float selectedBoost = i == 1 ? SelectedBoost : 1f;
                 float desiredTotalPx = maxSlotHeight * (target / 1.72f) *
                                        designScale * selectedBoost;
-                float maxWorldHeight = h * 0.40f;
-                desiredTotalPx = Mathf.Min(desiredTotalPx, maxWorldHeight);
+                float maxTotalPx = h * 0.40f;
+                desiredTotalPx = Mathf.Min(desiredTotalPx, maxTotalPx);
                 // A valid but non-humanoid avatar is treated as a generic role.
                 Animator menuAnimator = s.actor.GetComponentInChildren<Animator>(true);
                 bool genericMenuRole = menuAnimator != null && menuAnimator.avatar != null &&
@@ -817,7 +817,7 @@ public sealed class KosanAdamV0960LiveMenuStage : MonoBehaviour
         lastSafeArea = Screen.safeArea;
         lastSideRatio = SideRatio;
         lastCenterRatio = CenterRatio;
-        ka10AppliedMenuRevision = KA10MenuLayoutSettings.Active != null
+        appliedLayoutRevision = KA10MenuLayoutSettings.Active != null
             ? KA10MenuLayoutSettings.Active.revision : -1;
     }
 
@@ -911,7 +911,7 @@ public sealed class KosanAdamV0960LiveMenuStage : MonoBehaviour
         PositionSelectionHighlight(spacing);
         if (layoutDirty || lastWidth != Screen.width || lastHeight != Screen.height || lastSafeArea != Screen.safeArea ||
             Mathf.Abs(lastSideRatio - SideRatio) > 0.001f || Mathf.Abs(lastCenterRatio - CenterRatio) > 0.001f ||
-            (KA10MenuLayoutSettings.Active != null && KA10MenuLayoutSettings.Active.revision != ka10AppliedMenuRevision))
+            (KA10MenuLayoutSettings.Active != null && KA10MenuLayoutSettings.Active.revision != appliedLayoutRevision))
             ApplyScreenPresentation(spacing);
     }
 
