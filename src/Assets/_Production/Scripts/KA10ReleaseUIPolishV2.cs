@@ -115,22 +115,22 @@ public sealed class KA10ReleaseUIPolishV2 : MonoBehaviour
         Outline shadow=go.GetComponent<Outline>();if(shadow==null)shadow=go.AddComponent<Outline>();
         shadow.effectColor=new Color(color.r,color.g,color.b,.85f);shadow.effectDistance=new Vector2(distance,-distance);shadow.useGraphicAlpha=false;
     }
-    static void B(RectTransform rect,float x0,float y0,float x1,float y1){if(rect!=null)KosanAdamV0941UI.Anchors(rect,new Vector2(x0,y0),new Vector2(x1,y1),Vector2.zero,Vector2.zero);}
-    static void P(RectTransform rect,float x,float y,float w,float h){if(rect!=null)KosanAdamV0941UI.Place(rect,x,y,w,h);}
-    static RectTransform R(Transform parent,string path){Transform t=parent!=null?parent.Find(path):null;return t!=null?t as RectTransform:null;}
+    static void Bounds(RectTransform rect,float x0,float y0,float x1,float y1){if(rect!=null)KosanAdamV0941UI.Anchors(rect,new Vector2(x0,y0),new Vector2(x1,y1),Vector2.zero,Vector2.zero);}
+    static void Place(RectTransform rect,float x,float y,float w,float h){if(rect!=null)KosanAdamV0941UI.Place(rect,x,y,w,h);}
+    static RectTransform Child(Transform parent,string path){Transform t=parent!=null?parent.Find(path):null;return t!=null?t as RectTransform:null;}
 
     void LayoutHUD()
     {
         if(safe==null||scoreText==null)return;
         if(Screen.height>=Screen.width)
         {
-            B(scoreText.transform.parent as RectTransform,.32f,.941f,.68f,.991f);B(coinText.transform.parent as RectTransform,.015f,.944f,.315f,.987f);B(speedText.transform.parent as RectTransform,.685f,.944f,.985f,.987f);
-            B(energyText.transform.parent as RectTransform,.015f,.891f,.49f,.935f);B(obstacleText.transform.parent as RectTransform,.51f,.891f,.985f,.935f);B(lessonRoot.transform as RectTransform,.055f,.732f,.945f,.866f);
+            Bounds(scoreText.transform.parent as RectTransform,.32f,.941f,.68f,.991f);Bounds(coinText.transform.parent as RectTransform,.015f,.944f,.315f,.987f);Bounds(speedText.transform.parent as RectTransform,.685f,.944f,.985f,.987f);
+            Bounds(energyText.transform.parent as RectTransform,.015f,.891f,.49f,.935f);Bounds(obstacleText.transform.parent as RectTransform,.51f,.891f,.985f,.935f);Bounds(lessonRoot.transform as RectTransform,.055f,.732f,.945f,.866f);
         }
         else
         {
-            B(scoreText.transform.parent as RectTransform,.37f,.910f,.63f,.987f);B(coinText.transform.parent as RectTransform,.015f,.910f,.275f,.987f);B(speedText.transform.parent as RectTransform,.725f,.910f,.985f,.987f);
-            B(energyText.transform.parent as RectTransform,.015f,.821f,.350f,.897f);B(obstacleText.transform.parent as RectTransform,.650f,.821f,.985f,.897f);B(lessonRoot.transform as RectTransform,.27f,.62f,.73f,.815f);
+            Bounds(scoreText.transform.parent as RectTransform,.37f,.910f,.63f,.987f);Bounds(coinText.transform.parent as RectTransform,.015f,.910f,.275f,.987f);Bounds(speedText.transform.parent as RectTransform,.725f,.910f,.985f,.987f);
+            Bounds(energyText.transform.parent as RectTransform,.015f,.821f,.350f,.897f);Bounds(obstacleText.transform.parent as RectTransform,.650f,.821f,.985f,.897f);Bounds(lessonRoot.transform as RectTransform,.27f,.62f,.73f,.815f);
         }
     }
 
@@ -204,8 +204,8 @@ public sealed class KA10ReleaseUIPolishV2 : MonoBehaviour
         Transform content=menuCard.Find("KA10_CardContent");if(content==null)return;Transform card=content.Find("KA10_Track_"+selected.trackId);if(card==null)return;
         foreach(Transform child in content){if(child.name.StartsWith("KA10_Track_")){bool keep=child==card;if(child.gameObject.activeSelf!=keep)child.gameObject.SetActive(keep);}}
         bool portrait=Screen.height>=Screen.width;Transform raised=menuCard.parent;RectTransform raisedRect=raised!=null?raised as RectTransform:null;
-        if(portrait)B(raisedRect,.15f,.69f,.85f,.85f);else B(raisedRect,.055f,.56f,.34f,.80f);
-        B(menuCard,0,0,1,1);(content as RectTransform).anchorMin=new Vector2(0,0);(content as RectTransform).anchorMax=new Vector2(0,1);(content as RectTransform).pivot=new Vector2(0,.5f);(content as RectTransform).anchoredPosition=Vector2.zero;(content as RectTransform).sizeDelta=new Vector2(Mathf.Max(120,menuCard.rect.width),0);
+        if(portrait)Bounds(raisedRect,.15f,.69f,.85f,.85f);else Bounds(raisedRect,.055f,.56f,.34f,.80f);
+        Bounds(menuCard,0,0,1,1);(content as RectTransform).anchorMin=new Vector2(0,0);(content as RectTransform).anchorMax=new Vector2(0,1);(content as RectTransform).pivot=new Vector2(0,.5f);(content as RectTransform).anchoredPosition=Vector2.zero;(content as RectTransform).sizeDelta=new Vector2(Mathf.Max(120,menuCard.rect.width),0);
         (card as RectTransform).anchorMin=new Vector2(.5f,0);(card as RectTransform).anchorMax=new Vector2(.5f,1);(card as RectTransform).pivot=new Vector2(.5f,.5f);(card as RectTransform).anchoredPosition=Vector2.zero;(card as RectTransform).sizeDelta=new Vector2(Mathf.Max(120,menuCard.rect.width)*.96f,0);
         TextMeshProUGUI city=card.Find("Sehir")?.GetComponent<TextMeshProUGUI>();if(city!=null){city.text="İSTİKLAL 3D";city.fontSize=29;}
         TextMeshProUGUI state=card.Find("Durum")?.GetComponent<TextMeshProUGUI>();if(state!=null)state.text="SEÇİLDİ";
@@ -224,7 +224,7 @@ public sealed class KA10ReleaseUIPolishV2 : MonoBehaviour
     }
     static void ButtonStyle(RectTransform card,string id,Color tint,Color textColor,float textSize)
     {
-        RectTransform r=R(card,id);if(r==null)return;Image image=r.GetComponent<Image>();if(image!=null)image.color=tint;
+        RectTransform r=Child(card,id);if(r==null)return;Image image=r.GetComponent<Image>();if(image!=null)image.color=tint;
         Outline o=r.GetComponent<Outline>();if(o==null)o=r.gameObject.AddComponent<Outline>();o.effectColor=new Color(1,1,1,.45f);o.effectDistance=new Vector2(1.5f,-1.5f);
         TextMeshProUGUI label=r.GetComponentInChildren<TextMeshProUGUI>(true);if(label!=null){BeautifyText(label,textSize);label.color=textColor;}
     }
@@ -235,10 +235,10 @@ public sealed class KA10ReleaseUIPolishV2 : MonoBehaviour
         bool portrait=Screen.height>=Screen.width;
         float w=Mathf.Min(portrait?840:970,Mathf.Max(340,r.rect.width)*(portrait?.91f:.70f));
         float h=Mathf.Min(portrait?750:760,Mathf.Max(550,r.rect.height)*(portrait?.53f:.79f));
-        P(settingsCard,.5f,.5f,w,h);StylePanel(settingsCard,Cyan);
-        B(R(settingsCard,"Title"),.08f,.82f,.92f,.965f);B(R(settingsCard,"MusicLabel"),.08f,.66f,.73f,.770f);B(R(settingsCard,"MusicPercent"),.76f,.66f,.95f,.770f);B(R(settingsCard,"MusicSlider"),.11f,.54f,.89f,.635f);B(R(settingsCard,"FXLabel"),.08f,.40f,.74f,.510f);B(R(settingsCard,"FXPercent"),.76f,.40f,.95f,.510f);B(R(settingsCard,"EffectsSlider"),.11f,.29f,.89f,.380f);
-        P(R(settingsCard,"RA_TutorialReplayButton"),.5f,.19f,w*.68f,h*.10f);
-        P(R(settingsCard,"Done"),.5f,.078f,w*.7f,h*.13f);
+        Place(settingsCard,.5f,.5f,w,h);StylePanel(settingsCard,Cyan);
+        Bounds(Child(settingsCard,"Title"),.08f,.82f,.92f,.965f);Bounds(Child(settingsCard,"MusicLabel"),.08f,.66f,.73f,.770f);Bounds(Child(settingsCard,"MusicPercent"),.76f,.66f,.95f,.770f);Bounds(Child(settingsCard,"MusicSlider"),.11f,.54f,.89f,.635f);Bounds(Child(settingsCard,"FXLabel"),.08f,.40f,.74f,.510f);Bounds(Child(settingsCard,"FXPercent"),.76f,.40f,.95f,.510f);Bounds(Child(settingsCard,"EffectsSlider"),.11f,.29f,.89f,.380f);
+        Place(Child(settingsCard,"RA_TutorialReplayButton"),.5f,.19f,w*.68f,h*.10f);
+        Place(Child(settingsCard,"Done"),.5f,.078f,w*.7f,h*.13f);
         LabelStyle(settingsCard,"Title",57,Color.white);LabelStyle(settingsCard,"MusicLabel",39,Gold);LabelStyle(settingsCard,"FXLabel",39,Cyan);LabelStyle(settingsCard,"MusicPercent",34,Color.white);LabelStyle(settingsCard,"FXPercent",34,Color.white);
         ButtonStyle(settingsCard,"Done",Cyan,Navy,43);ButtonStyle(settingsCard,"RA_TutorialReplayButton",NavyLight,Color.white,31);
     }
@@ -248,22 +248,22 @@ public sealed class KA10ReleaseUIPolishV2 : MonoBehaviour
         bool portrait=Screen.height>=Screen.width;
         float w=Mathf.Min(portrait?890:1460,Mathf.Max(340,r.rect.width)*(portrait?.91f:.88f));
         float h=Mathf.Min(portrait?1160:840,Mathf.Max(550,r.rect.height)*(portrait?.72f:.87f));
-        P(resultCard,.5f,.51f,w,h);StylePanel(resultCard,Gold);
+        Place(resultCard,.5f,.51f,w,h);StylePanel(resultCard,Gold);
         if(portrait)
         {
-            B(R(resultCard,"Heading"),.08f,.88f,.92f,.970f);B(R(resultCard,"Subheading"),.09f,.79f,.91f,.855f);B(R(resultCard,"ScoreTitle"),.11f,.77f,.89f,.830f);B(R(resultCard,"FinalScore"),.07f,.66f,.93f,.790f);
-            P(R(resultCard,"Stat_GEÇİLEN ENGEL"),.27f,.595f,w*.43f,h*.095f);P(R(resultCard,"Stat_EN İYİ PUAN"),.73f,.595f,w*.43f,h*.095f);P(R(resultCard,"CoinStat"),.5f,.485f,w*.87f,h*.093f);
-            P(R(resultCard,"Replay"),.5f,.365f,w*.83f,h*.083f);P(R(resultCard,"RA_EgitimleBasla"),.5f,.267f,w*.79f,h*.080f);P(R(resultCard,"Settings"),.5f,.174f,w*.79f,h*.080f);P(R(resultCard,"Close"),.5f,.081f,w*.79f,h*.080f);
+            Bounds(Child(resultCard,"Heading"),.08f,.88f,.92f,.970f);Bounds(Child(resultCard,"Subheading"),.09f,.79f,.91f,.855f);Bounds(Child(resultCard,"ScoreTitle"),.11f,.77f,.89f,.830f);Bounds(Child(resultCard,"FinalScore"),.07f,.66f,.93f,.790f);
+            Place(Child(resultCard,"Stat_GEÇİLEN ENGEL"),.27f,.595f,w*.43f,h*.095f);Place(Child(resultCard,"Stat_EN İYİ PUAN"),.73f,.595f,w*.43f,h*.095f);Place(Child(resultCard,"CoinStat"),.5f,.485f,w*.87f,h*.093f);
+            Place(Child(resultCard,"Replay"),.5f,.365f,w*.83f,h*.083f);Place(Child(resultCard,"RA_EgitimleBasla"),.5f,.267f,w*.79f,h*.080f);Place(Child(resultCard,"Settings"),.5f,.174f,w*.79f,h*.080f);Place(Child(resultCard,"Close"),.5f,.081f,w*.79f,h*.080f);
         }
         else
         {
-            B(R(resultCard,"Heading"),.07f,.83f,.93f,.97f);B(R(resultCard,"Subheading"),.53f,.77f,.95f,.86f);B(R(resultCard,"ScoreTitle"),.09f,.69f,.49f,.79f);B(R(resultCard,"FinalScore"),.08f,.46f,.51f,.72f);
-            P(R(resultCard,"Stat_GEÇİLEN ENGEL"),.18f,.39f,w*.23f,h*.145f);P(R(resultCard,"Stat_EN İYİ PUAN"),.43f,.39f,w*.23f,h*.145f);P(R(resultCard,"CoinStat"),.305f,.17f,w*.48f,h*.145f);
-            P(R(resultCard,"Replay"),.77f,.66f,w*.35f,h*.150f);P(R(resultCard,"RA_EgitimleBasla"),.77f,.47f,w*.35f,h*.130f);P(R(resultCard,"Settings"),.77f,.29f,w*.35f,h*.125f);P(R(resultCard,"Close"),.77f,.115f,w*.33f,h*.120f);
+            Bounds(Child(resultCard,"Heading"),.07f,.83f,.93f,.97f);Bounds(Child(resultCard,"Subheading"),.53f,.77f,.95f,.86f);Bounds(Child(resultCard,"ScoreTitle"),.09f,.69f,.49f,.79f);Bounds(Child(resultCard,"FinalScore"),.08f,.46f,.51f,.72f);
+            Place(Child(resultCard,"Stat_GEÇİLEN ENGEL"),.18f,.39f,w*.23f,h*.145f);Place(Child(resultCard,"Stat_EN İYİ PUAN"),.43f,.39f,w*.23f,h*.145f);Place(Child(resultCard,"CoinStat"),.305f,.17f,w*.48f,h*.145f);
+            Place(Child(resultCard,"Replay"),.77f,.66f,w*.35f,h*.150f);Place(Child(resultCard,"RA_EgitimleBasla"),.77f,.47f,w*.35f,h*.130f);Place(Child(resultCard,"Settings"),.77f,.29f,w*.35f,h*.125f);Place(Child(resultCard,"Close"),.77f,.115f,w*.33f,h*.120f);
         }
         LabelStyle(resultCard,"Heading",57,Gold);LabelStyle(resultCard,"ScoreTitle",33,Gold);LabelStyle(resultCard,"FinalScore",portrait?122:138,Color.white);
         ButtonStyle(resultCard,"Replay",Gold,Navy,42);ButtonStyle(resultCard,"RA_EgitimleBasla",Cyan,Navy,34);ButtonStyle(resultCard,"Settings",Cyan,Navy,35);ButtonStyle(resultCard,"Close",Cyan,Navy,35);
-        foreach(string name in new[]{"Stat_GEÇİLEN ENGEL","Stat_EN İYİ PUAN","CoinStat"}){RectTransform t=R(resultCard,name);if(t!=null){Image i=t.GetComponent<Image>();if(i!=null)i.color=NavyLight;}}
+        foreach(string name in new[]{"Stat_GEÇİLEN ENGEL","Stat_EN İYİ PUAN","CoinStat"}){RectTransform t=Child(resultCard,name);if(t!=null){Image i=t.GetComponent<Image>();if(i!=null)i.color=NavyLight;}}
     }
 
     void OnDisable(){RestoreBaseScore();RestoreHint();if(hudRoot!=null)hudRoot.SetActive(false);}
