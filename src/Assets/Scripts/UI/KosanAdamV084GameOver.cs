@@ -138,10 +138,10 @@ public sealed class KosanAdamV084GameOver : MonoBehaviour
         while (timer < duration)
         {
             timer += GameManager.Rc4Delta; float t = Mathf.Clamp01(timer / duration);
-            float expression = t < .30f ? Mathf.Lerp(.18f, 1.32f, Mathf.SmoothStep(0f,1f,t/.30f)) : t < .52f ? Mathf.Lerp(1.32f,1.10f,(t-.30f)/.22f) : Mathf.Lerp(1.10f,.08f,Mathf.SmoothStep(0f,1f,(t-.52f)/.48f));
+            float scale = t < .30f ? Mathf.Lerp(.18f, 1.32f, Mathf.SmoothStep(0f,1f,t/.30f)) : t < .52f ? Mathf.Lerp(1.32f,1.10f,(t-.30f)/.22f) : Mathf.Lerp(1.10f,.08f,Mathf.SmoothStep(0f,1f,(t-.52f)/.48f));
             float y = Mathf.Lerp(160f, 0f, Mathf.SmoothStep(0f,1f,t));
             goldBurstRect.anchoredPosition = new Vector2(0f,y);
-            goldBurstRect.localScale = Vector3.one*expression;
+            goldBurstRect.localScale = Vector3.one*scale;
             goldBurstRect.localEulerAngles = new Vector3(0f,0f,Mathf.Lerp(-14f,28f,t));
             float visible = t < .68f ? 1f : Mathf.Clamp01((1f-t)/.32f);
             goldBurstImage.color = new Color(1f,1f,1f,visible);
