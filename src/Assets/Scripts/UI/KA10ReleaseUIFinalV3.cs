@@ -317,7 +317,7 @@ public sealed class KA10ReleaseUIFinalV3 : MonoBehaviour
         t.overflowMode = TextOverflowModes.Truncate;
         if (alignCenter) t.alignment = TextAlignmentOptions.Center;
         t.outlineWidth = 0.11f;
-        t.outlineColor = (Color32)new Color(0.005f, 0.022f, 0.055f, 0.95f);
+        t.outlineColor = new Color(0.005f, 0.022f, 0.055f, 0.95f);
         t.raycastTarget = false;
     }
 

@@ -91,7 +91,7 @@ public sealed class KosanAdamV0957CardStage:MonoBehaviour
                 catch(Exception ex){Debug.LogWarning("[KA0958a] Skinned bounds fallback: "+ex.Message);}
                 finally{Destroy(baked);}
             }
-            else if(r as MeshRenderer!=null)
+            else if(r is MeshRenderer)
             {
                 MeshFilter mf=r.GetComponent<MeshFilter>();
                 if(mf!=null&&mf.sharedMesh!=null)rb=WorldBounds(r.transform,mf.sharedMesh.bounds);

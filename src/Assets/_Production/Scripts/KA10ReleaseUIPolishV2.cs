@@ -201,12 +201,12 @@ public sealed class KA10ReleaseUIPolishV2 : MonoBehaviour
         if(world==null||world.trackCatalog==null||menuCard==null)return;
         string report;KA10TrackDefinition selected=ResolveIstiklal3D(world.trackCatalog,SceneManager.GetActiveScene().path,out report);
         if(selected==null){if(!warnedMissing&&logWarnings){Debug.LogWarning("[RA UI V2.1] "+report,this);warnedMissing=true;}return;}
-        Transform content=menuCard.Find("KA10_CardContent");if(content==null)return;Transform card=content.Find("KA10_Track_"+selected.trackId);if(card==null)return;
+        RectTransform content=menuCard.Find("KA10_CardContent") as RectTransform;if(content==null)return;RectTransform card=content.Find("KA10_Track_"+selected.trackId) as RectTransform;if(card==null)return;
         foreach(Transform child in content){if(child.name.StartsWith("KA10_Track_")){bool keep=child==card;if(child.gameObject.activeSelf!=keep)child.gameObject.SetActive(keep);}}
         bool portrait=Screen.height>=Screen.width;Transform raised=menuCard.parent;RectTransform raisedRect=raised!=null?raised as RectTransform:null;
         if(portrait)Bounds(raisedRect,.15f,.69f,.85f,.85f);else Bounds(raisedRect,.055f,.56f,.34f,.80f);
-        Bounds(menuCard,0,0,1,1);(content as RectTransform).anchorMin=new Vector2(0,0);(content as RectTransform).anchorMax=new Vector2(0,1);(content as RectTransform).pivot=new Vector2(0,.5f);(content as RectTransform).anchoredPosition=Vector2.zero;(content as RectTransform).sizeDelta=new Vector2(Mathf.Max(120,menuCard.rect.width),0);
-        (card as RectTransform).anchorMin=new Vector2(.5f,0);(card as RectTransform).anchorMax=new Vector2(.5f,1);(card as RectTransform).pivot=new Vector2(.5f,.5f);(card as RectTransform).anchoredPosition=Vector2.zero;(card as RectTransform).sizeDelta=new Vector2(Mathf.Max(120,menuCard.rect.width)*.96f,0);
+        Bounds(menuCard,0,0,1,1);content.anchorMin=new Vector2(0,0);content.anchorMax=new Vector2(0,1);content.pivot=new Vector2(0,.5f);content.anchoredPosition=Vector2.zero;content.sizeDelta=new Vector2(Mathf.Max(120,menuCard.rect.width),0);
+        card.anchorMin=new Vector2(.5f,0);card.anchorMax=new Vector2(.5f,1);card.pivot=new Vector2(.5f,.5f);card.anchoredPosition=Vector2.zero;card.sizeDelta=new Vector2(Mathf.Max(120,menuCard.rect.width)*.96f,0);
         TextMeshProUGUI city=card.Find("Sehir")?.GetComponent<TextMeshProUGUI>();if(city!=null){city.text="İSTİKLAL 3D";city.fontSize=29;}
         TextMeshProUGUI state=card.Find("Durum")?.GetComponent<TextMeshProUGUI>();if(state!=null)state.text="SEÇİLDİ";
         Glow(card.gameObject,Gold,1.6f);Image image=card.GetComponent<Image>();if(image!=null)image.color=NavyLight;
