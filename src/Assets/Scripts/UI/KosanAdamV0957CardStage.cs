@@ -67,7 +67,7 @@ public sealed class KosanAdamV0957CardStage:MonoBehaviour
     {
         if(!cameraPreview)return;
         // Keep the whole miniature visible by widening the camera view.
-        const float visibleAspect=288f/390f;
+        const float visibleAspect=(float)W/H;
         float required=Mathf.Max(.42f,b.size.y*.625f,(b.size.x/(2f*visibleAspect))*1.09f);
         float current=cameraPreview.orthographicSize;
         cameraPreview.orthographicSize=immediate||required>current?required:Mathf.Lerp(current,required,.25f);
