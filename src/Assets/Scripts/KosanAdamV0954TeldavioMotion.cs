@@ -28,16 +28,16 @@ public sealed class KosanAdamV0954TeldavioMotion:MonoBehaviour
  void Update()
  {
   if(!ready||hit||!game||!player||!rig)return;
-  bool running=game.IsRunning,sliding=running&&player.IsSliding,airborne=player.IsGrounded;
+  bool running=game.IsRunning,sliding=running&&player.IsSliding,grounded=player.IsGrounded;
   if(wasRunning&&!running){hit=true;rig.updateMode=AnimatorUpdateMode.UnscaledTime;Play("Hit");return;}
   if(!wasRunning&&running)Play("Run");
   else if(running)
   {
    if(sliding&&!wasSliding)Play("Underpass");else if(!sliding&&wasSliding)Play("Run");
-   else if(!sliding&&wasGrounded&&!airborne)Play("RunningJump");else if(!sliding&&!wasGrounded&&airborne)Play("Run");
+   else if(!sliding&&wasGrounded&&!grounded)Play("RunningJump");else if(!sliding&&!wasGrounded&&grounded)Play("Run");
   }
   else if(!rig.IsInTransition(0)&&!rig.GetCurrentAnimatorStateInfo(0).IsName("Walk"))Play("Walk");
-  wasRunning=running;wasSliding=sliding;wasGrounded=airborne;
+  wasRunning=running;wasSliding=sliding;wasGrounded=grounded;
  }
  void LateUpdate()
  {
