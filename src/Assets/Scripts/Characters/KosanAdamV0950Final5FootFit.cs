@@ -84,9 +84,9 @@ public sealed class KosanAdamV0950Final5FootFit : MonoBehaviour
         }
 
         float factor = Mathf.Clamp(targetBoneHeight / oldHeight, 1f / Mathf.Max(1f, maxScaleCorrection), maxScaleCorrection);
-        Vector3 parent = transform.position;
+        Vector3 pivot = transform.position;
         transform.localScale = Vector3.Scale(initialScale, new Vector3(factor, factor, factor));
-        float ankleAfter = parent.y + (footY - parent.y) * factor;
+        float ankleAfter = pivot.y + (footY - pivot.y) * factor;
 
         float floorY = body.bounds.min.y;
         RaycastHit[] hits = Physics.RaycastAll(runner.transform.position + Vector3.up * 1.8f,
