@@ -271,9 +271,9 @@ public sealed class KosanAdamV0955TeldavioFootContact : MonoBehaviour
         if (!(sliding ? SlideLowPoint(out lowest) : StandingLowPoint(out lowest))) return;
         float desiredSoleY = floorY + (sliding ? slideContactOffset : standingContactOffset);
         float delta = desiredSoleY - lowest;
-        float sign = transform.parent ? transform.parent.TransformVector(Vector3.up).y : 1f;
-        if (Mathf.Abs(sign) < 0.1f) return;
-        float target = transform.localPosition.y + delta / sign;
+        float parentUpY = transform.parent ? transform.parent.TransformVector(Vector3.up).y : 1f;
+        if (Mathf.Abs(parentUpY) < 0.1f) return;
+        float target = transform.localPosition.y + delta / parentUpY;
         float min = defaultLocalPosition.y - maximumLocalHeightCorrection;
         float max = defaultLocalPosition.y + maximumLocalHeightCorrection;
         target = Mathf.Clamp(target, min, max);
