@@ -31,9 +31,8 @@ public sealed class KosanAdamV091AvatarMotion : MonoBehaviour
     {
         if (!initialized) Initialize();
         bool running = manager != null && manager.IsRunning;
-        float deltaTime = Time.deltaTime;
         float worldMultiplier = Mathf.Max(1f, GameManager.WorldSpeedMultiplier);
-        phase += deltaTime * (running ? Mathf.Lerp(9.5f, 16.0f, Mathf.Clamp01((worldMultiplier - 1f) / 2f)) : 1.5f);
+        phase += Time.deltaTime * (running ? Mathf.Lerp(9.5f, 16.0f, Mathf.Clamp01((worldMultiplier - 1f) / 2f)) : 1.5f);
 
         bool sliding = running && controller != null && controller.IsSliding;
         Quaternion baseRotation = originalAnimator != null ? originalAnimator.transform.localRotation : Quaternion.identity;
