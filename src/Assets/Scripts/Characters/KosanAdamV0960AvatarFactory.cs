@@ -72,7 +72,7 @@ public static class KosanAdamV0960AvatarFactory
         var profile=motion!=null?motion.profile:null;
         if(profile==null||profile.menuRoleClip==null){UnityEngine.Debug.LogError("[RA26 MENU] Menu role NOT selected in central Profile: "+actor.name,actor);return;}
         bool exact=false;foreach(var c in anim.runtimeAnimatorController.animationClips)if(c==profile.menuRoleClip){exact=true;break;}
-        if(!exact||!anim.HasState(0,UnityEngine.Animator.StringToHash("Base Layer.MenuRole"))){UnityEngine.Debug.LogError("[RA26 MENU] MenuRole state / exact clip missing: "+actor.name,actor);return;}
+        if(!exact||!anim.HasState(0,MenuRoleStateHash)){UnityEngine.Debug.LogError("[RA26 MENU] MenuRole state / exact clip missing: "+actor.name,actor);return;}
         anim.Play("MenuRole",0,0f);anim.Update(0f);
         if(motion!=null&&motion.visual!=null&&game!=null)motion.visual.transform.localRotation=UnityEngine.Quaternion.Euler(0,game.introFacingY,0);
     }
