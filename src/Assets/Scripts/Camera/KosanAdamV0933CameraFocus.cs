@@ -1,5 +1,4 @@
 using UnityEngine;
-using RC4GameManager = GameManager;
 
 /// <summary>
 /// KosanAdamV0933 gameplay-safe camera focus.
@@ -114,7 +113,7 @@ public sealed class KosanAdamV0933CameraFocus : MonoBehaviour
             Obstacle o = gameManager.obstacle.GetComponent<Obstacle>();
             if (o != null) speed = Mathf.Max(speed, Mathf.Abs(o.speed));
         }
-        speed *= Mathf.Max(1f, RC4GameManager.WorldSpeedMultiplier);
+        speed *= Mathf.Max(1f, GameManager.WorldSpeedMultiplier);
         float aheadMax = Mathf.Max(10f, speed * (duration * (ka10SlideSlow ? 0.7f : 1f) + .9f) + 3f);
         return V6Clear(new Vector3(p.x, p.y + 1.5f, p.z + (aheadMax - 1f) * .5f), new Vector3(BigCoinZoomCap, 2.8f, (aheadMax + 1f) * .5f));
     }
@@ -152,7 +151,7 @@ public sealed class KosanAdamV0933CameraFocus : MonoBehaviour
     {
         if (gameObject.scene.path != FaceScene || runner == null || baseCamera == null || !baseCamera.enabled) return;
         bool slide = runner.IsSliding;
-        float now = RC4GameManager.Rc4Clock;
+        float now = GameManager.Rc4Clock;
         if (!running)
         {
             v6WasSlide = false; v6Pending = false; v6Start = -10f; v6SlideCount = 0; v7FrontCancelled = false; ka10BridgeAction = false; return;
@@ -347,12 +346,12 @@ public sealed class KosanAdamV0933CameraFocus : MonoBehaviour
     public void NotifyLargeCoin()
     {
         // V0931: elapsed-second pulse, centralized 0.20-0.22s readability cue.
-        pulseEnd = RC4GameManager.Rc4Clock + Mathf.Min(pulseSeconds, BigCoinPulseCap);
+        pulseEnd = GameManager.Rc4Clock + Mathf.Min(pulseSeconds, BigCoinPulseCap);
     }
 
     private void LateUpdate()
     {
-        if (RC4GameManager.Rc4Paused) return; if (target == null) return;
+        if (GameManager.Rc4Paused) return; if (target == null) return;
 
         if (gameManager == null && baseCamera != null)
             gameManager = baseCamera.gameManager;
@@ -364,7 +363,7 @@ public sealed class KosanAdamV0933CameraFocus : MonoBehaviour
             jumpCount++;
             if (enableOccasionalJumpOrbit && everyNthJump > 0 && jumpCount % everyNthJump == 0)
             {
-                orbitStarted = RC4GameManager.Rc4Clock; faceBlend = 0f; if (istiklal3DJumpFaceV4 && gameObject.scene.path == FaceScene) CacheFaceTarget();
+                orbitStarted = GameManager.Rc4Clock; faceBlend = 0f; if (istiklal3DJumpFaceV4 && gameObject.scene.path == FaceScene) CacheFaceTarget();
                 if (runner.transform.position.x < -0.65f) side = 1f;
                 else if (runner.transform.position.x > 0.65f) side = -1f;
                 else side = ((jumpCount / Mathf.Max(1, everyNthJump)) % 2 == 0) ? -1f : 1f;
@@ -382,7 +381,7 @@ public sealed class KosanAdamV0933CameraFocus : MonoBehaviour
         }
 
         float jumpDuration = projectConfig != null ? Mathf.Max(0.5f, projectConfig.jumpRealSeconds) : cinematicTime != null && cinematicTime.config != null ? Mathf.Max(0.5f, cinematicTime.config.jumpRealSeconds) : Mathf.Max(1.8f, jumpOrbitSeconds);
-        float jumpAge = RC4GameManager.Rc4Clock - orbitStarted;
+        float jumpAge = GameManager.Rc4Clock - orbitStarted;
         float shot = 0f;
         float cap = 0f;
         float body = 0f, bodyFov = 0f, faceMix = 0f, faceZoom = istiklal3DFaceZoom;
@@ -431,7 +430,7 @@ public sealed class KosanAdamV0933CameraFocus : MonoBehaviour
                 Vector3 face = new Vector3(Mathf.Clamp(playerPos.x + side * Mathf.Sin(faceYaw) * faceDistance, -SafeCameraX, SafeCameraX), targetAim.y + 0.18f, playerPos.z - Mathf.Cos(faceYaw) * faceDistance);
                 float faceIn = Ease(Mathf.InverseLerp(0.67f, 1f, shot));
                 float touchdown01 = !ground && !runner.IsSliding && faceIn > 0f && !FaceNearTram(face) ? faceIn : 0f;
-                faceBlend = Mathf.MoveTowards(faceBlend, touchdown01, RC4GameManager.Rc4Delta / 0.13f);
+                faceBlend = Mathf.MoveTowards(faceBlend, touchdown01, GameManager.Rc4Delta / 0.13f);
                 faceMix = Mathf.Min(faceBlend, faceIn);
                 desired = Vector3.Lerp(desired, face, faceMix);
                 baseAim = Vector3.Lerp(baseAim, targetAim, faceMix);
@@ -457,9 +456,9 @@ public sealed class KosanAdamV0933CameraFocus : MonoBehaviour
         float currentBase = Mathf.Abs(baseFov - lastOutput) < 0.03f ? baseFov - offset : baseFov;
         float desiredOffset =
             (runner != null && runner.IsSliding ? -slideZoomDegrees - ka10SlideZoom : 0f)
-            + (RC4GameManager.Rc4Clock < pulseEnd ? -Mathf.Min(bigCoinZoomDegrees, BigCoinZoomCap) : 0f)
+            + (GameManager.Rc4Clock < pulseEnd ? -Mathf.Min(bigCoinZoomDegrees, BigCoinZoomCap) : 0f)
             + Mathf.Lerp(cap + Ease(shot) * Mathf.Clamp(cinematicFovBonus,0f,18f), -Mathf.Clamp(faceZoom,0f,10f), faceMix);
-        float blend = 1f - Mathf.Exp(-Mathf.Max(1f, smoothing) * RC4GameManager.Rc4Delta);
+        float blend = 1f - Mathf.Exp(-Mathf.Max(1f, smoothing) * GameManager.Rc4Delta);
         offset = Mathf.Lerp(offset, desiredOffset, blend);
         if (body > 0f) offset = Mathf.Max(offset, (bodyFov - currentBase) * body);
         lastOutput = Mathf.Clamp(currentBase + offset, 28f, 85f);
