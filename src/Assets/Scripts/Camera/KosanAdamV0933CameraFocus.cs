@@ -115,7 +115,7 @@ public sealed class KosanAdamV0933CameraFocus : MonoBehaviour
         }
         speed *= Mathf.Max(1f, GameManager.WorldSpeedMultiplier);
         float aheadMax = Mathf.Max(10f, speed * (duration * (ka10SlideSlow ? 0.7f : 1f) + .9f) + 3f);
-        return V6Clear(new Vector3(p.x, p.y + 1.5f, p.z + (aheadMax - 1f) * .5f), new Vector3(BigCoinZoomCap, 2.8f, (aheadMax + 1f) * .5f));
+        return V6Clear(new Vector3(p.x, p.y + 1.5f, p.z + (aheadMax - 1f) * .5f), new Vector3(1.15f, 2.8f, (aheadMax + 1f) * .5f));
     }
     private bool G2OverheadNear(Vector3 playerPos)
     {
@@ -135,7 +135,7 @@ public sealed class KosanAdamV0933CameraFocus : MonoBehaviour
     }
     private void V7RearSlide(float age)
     {
-        float u = Ease(Mathf.Clamp01(age / 0.12f)) * (1f - Ease(Mathf.InverseLerp(.7f, BigCoinZoomCap, age)));
+        float u = Ease(Mathf.Clamp01(age / 0.12f)) * (1f - Ease(Mathf.InverseLerp(.7f, 1.15f, age)));
         if (ka10BridgeAction)
         {
             ka10SlideZoom = 2.5f * u;
@@ -191,7 +191,7 @@ public sealed class KosanAdamV0933CameraFocus : MonoBehaviour
         Vector3 body0 = TryFaceBodyBounds(p, out body) ? body.center + Vector3.up * body.size.y * .12f : p + Vector3.up * .52f;
         float dist = Mathf.Max(3.5f, new Vector2(start.x - p.x, start.z - p.z).magnitude), yaw = shot * 142f * Mathf.Deg2Rad;
         float radius = Mathf.Lerp(dist, 5.8f, shot);
-        float x = Mathf.Clamp(p.x + v6Side * Mathf.Sin(yaw) * radius, -3.05f, SafeCameraX);
+        float x = Mathf.Clamp(p.x + v6Side * Mathf.Sin(yaw) * radius, -SafeCameraX, SafeCameraX);
         float z = p.z - Mathf.Cos(yaw) * radius;
         float center = Mathf.Sin(yaw); center *= center;
         Vector3 desired = new Vector3(x, Mathf.Lerp(start.y, body0.y + .8f, shot) + center * 1.4f * shot, z);
@@ -411,7 +411,7 @@ public sealed class KosanAdamV0933CameraFocus : MonoBehaviour
             float jumpCenterEase = Mathf.Sin(yaw);
             jumpCenterEase *= jumpCenterEase;
             float jumpCenterLift = 2.7f * jumpCenterEase * jumpCenterEase * shot;
-            float targetY = Mathf.Lerp(oldPos.y, playerPos.y + SafeCameraX + jumpCenterLift + Mathf.Clamp(cinematicExtraHeight,0f,1.5f), cinematicShot);
+            float targetY = Mathf.Lerp(oldPos.y, playerPos.y + 3.05f + jumpCenterLift + Mathf.Clamp(cinematicExtraHeight,0f,1.5f), cinematicShot);
             Vector3 desired = new Vector3(targetX, targetY, targetZ);
             Vector3 behind = new Vector3(playerPos.x, oldPos.y, playerPos.z - baseDistance);
             desired += (oldPos - behind) * (1f - shot);
