@@ -59,7 +59,7 @@ public sealed class KosanAdamV0933CameraFocus : MonoBehaviour
     public KosanAdamV094CinematicTime cinematicTime;
     private KosanAdamV081LiveCamera baseCamera;
     private GameManager gameManager;
-    private Camera target; private float pulseEnd; private float offset, lastOutput;
+    private Camera sceneCamera; private float pulseEnd; private float offset, lastOutput;
 
     [Header("Istiklal 3D - fourth-jump face insert V4 (scene opt-in)")]
     public bool istiklal3DJumpFaceV4 = false;
@@ -297,12 +297,12 @@ public sealed class KosanAdamV0933CameraFocus : MonoBehaviour
     private float FitBodyFov(Bounds bounds)
     {
         Quaternion invRot = Quaternion.Inverse(transform.rotation);
-        float aspect = Mathf.Max(0.35f, target.aspect), tan = 0f;
+        float aspect = Mathf.Max(0.35f, sceneCamera.aspect), tan = 0f;
         for (int i = 0; i < 8; i++)
         {
             Vector3 corner = bounds.center + Vector3.Scale(bounds.extents, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1));
             Vector3 v = invRot * (corner - transform.position);
-            if (v.z <= Mathf.Max(.08f, target.nearClipPlane)) return 85f;
+            if (v.z <= Mathf.Max(.08f, sceneCamera.nearClipPlane)) return 85f;
             tan = Mathf.Max(tan, Mathf.Max(Mathf.Abs(v.y), Mathf.Abs(v.x) / aspect) / (v.z * 0.78f));
         }
         return Mathf.Clamp(2f * Mathf.Atan(tan) * Mathf.Rad2Deg, 0f, 85f);
@@ -337,7 +337,7 @@ public sealed class KosanAdamV0933CameraFocus : MonoBehaviour
 
     private void Awake()
     {
-        target = GetComponent<Camera>();
+        sceneCamera = GetComponent<Camera>();
         baseCamera = GetComponent<KosanAdamV081LiveCamera>();
         gameManager = baseCamera != null ? baseCamera.gameManager : null;
         if (cinematicTime == null) cinematicTime = GetComponent<KosanAdamV094CinematicTime>();
@@ -351,7 +351,7 @@ public sealed class KosanAdamV0933CameraFocus : MonoBehaviour
 
     private void LateUpdate()
     {
-        if (GameManager.Rc4Paused) return; if (target == null) return;
+        if (GameManager.Rc4Paused) return; if (sceneCamera == null) return;
 
         if (gameManager == null && baseCamera != null)
             gameManager = baseCamera.gameManager;
@@ -452,7 +452,7 @@ public sealed class KosanAdamV0933CameraFocus : MonoBehaviour
         V6SlideInsert(running, ground, jumpAge >= 0f && jumpAge < jumpDuration);
 
         // Recover the base FOV by removing this component's own last offset.
-        float baseFov = target.fieldOfView;
+        float baseFov = sceneCamera.fieldOfView;
         float currentBase = Mathf.Abs(baseFov - lastOutput) < 0.03f ? baseFov - offset : baseFov;
         float desiredOffset =
             (runner != null && runner.IsSliding ? -slideZoomDegrees - ka10SlideZoom : 0f)
@@ -463,13 +463,13 @@ public sealed class KosanAdamV0933CameraFocus : MonoBehaviour
         if (body > 0f) offset = Mathf.Max(offset, (bodyFov - currentBase) * body);
         lastOutput = Mathf.Clamp(currentBase + offset, 28f, 85f);
         offset = lastOutput - currentBase;
-        target.fieldOfView = lastOutput;
+        sceneCamera.fieldOfView = lastOutput;
     }
 
     private void OnDisable()
     {
-        if (target != null && Mathf.Abs(target.fieldOfView - lastOutput) < 0.03f)
-            target.fieldOfView -= offset;
+        if (sceneCamera != null && Mathf.Abs(sceneCamera.fieldOfView - lastOutput) < 0.03f)
+            sceneCamera.fieldOfView -= offset;
         offset = 0f;
     }
 }
