@@ -187,7 +187,7 @@ public sealed class KosanAdamV0933CameraFocus : MonoBehaviour
         if (v7FrontCancelled || t < 0f || t >= 1f) { v6Start = -10f; V7RearSlide(age); return; }
         if (!V7RouteClear(p, Mathf.Max(0f, duration * (1f - t)))) { v7FrontCancelled = true; v6Start = -10f; Debug.Log("[KA10 Slide V7R] ABORT / route", this); return; }
         float shot = HeldShot(t); ka10SlideZoom = 2.5f * shot;
-        Vector3 start = transform.position; Quaternion start0 = transform.rotation; Bounds body;
+        Vector3 start = transform.position; Quaternion startRot = transform.rotation; Bounds body;
         Vector3 body0 = TryFaceBodyBounds(p, out body) ? body.center + Vector3.up * body.size.y * .12f : p + Vector3.up * .52f;
         float dist = Mathf.Max(3.5f, new Vector2(start.x - p.x, start.z - p.z).magnitude), yaw = shot * 142f * Mathf.Deg2Rad;
         float radius = Mathf.Lerp(dist, 5.8f, shot);
@@ -201,7 +201,7 @@ public sealed class KosanAdamV0933CameraFocus : MonoBehaviour
         Vector3 look = body0 - desired;
         if (look.sqrMagnitude < .01f) return;
         transform.position = desired;
-        transform.rotation = Quaternion.Slerp(start0, Quaternion.LookRotation(look, Vector3.up), Mathf.Clamp01(shot * 1.5f));
+        transform.rotation = Quaternion.Slerp(startRot, Quaternion.LookRotation(look, Vector3.up), Mathf.Clamp01(shot * 1.5f));
     }
 
     private void CacheFaceTarget()
