@@ -188,17 +188,17 @@ public sealed class KosanAdamV0933CameraFocus : MonoBehaviour
         if (!V7RouteClear(p, Mathf.Max(0f, duration * (1f - t)))) { v7FrontCancelled = true; v6Start = -10f; Debug.Log("[KA10 Slide V7R] ABORT / route", this); return; }
         float shot = HeldShot(t); ka10SlideZoom = 2.5f * shot;
         Vector3 start = transform.position; Quaternion startRot = transform.rotation; Bounds body;
-        Vector3 body0 = TryFaceBodyBounds(p, out body) ? body.center + Vector3.up * body.size.y * .12f : p + Vector3.up * .52f;
+        Vector3 bodyAim = TryFaceBodyBounds(p, out body) ? body.center + Vector3.up * body.size.y * .12f : p + Vector3.up * .52f;
         float dist = Mathf.Max(3.5f, new Vector2(start.x - p.x, start.z - p.z).magnitude), yaw = shot * 142f * Mathf.Deg2Rad;
         float radius = Mathf.Lerp(dist, 5.8f, shot);
         float x = Mathf.Clamp(p.x + v6Side * Mathf.Sin(yaw) * radius, -SafeCameraX, SafeCameraX);
         float z = p.z - Mathf.Cos(yaw) * radius;
         float center = Mathf.Sin(yaw); center *= center;
-        Vector3 desired = new Vector3(x, Mathf.Lerp(start.y, body0.y + .8f, shot) + center * 1.4f * shot, z);
+        Vector3 desired = new Vector3(x, Mathf.Lerp(start.y, bodyAim.y + .8f, shot) + center * 1.4f * shot, z);
         Vector3 behind = new Vector3(p.x, start.y, p.z - dist);
         desired += (start - behind) * (1f - shot);
         if (!V6Clear(desired, new Vector3(.65f, .65f, 1.05f))) { v7FrontCancelled = true; v6Start = -10f; Debug.Log("[KA10 Slide V7R] ABORT / camera clearance", this); return; }
-        Vector3 look = body0 - desired;
+        Vector3 look = bodyAim - desired;
         if (look.sqrMagnitude < .01f) return;
         transform.position = desired;
         transform.rotation = Quaternion.Slerp(startRot, Quaternion.LookRotation(look, Vector3.up), Mathf.Clamp01(shot * 1.5f));
