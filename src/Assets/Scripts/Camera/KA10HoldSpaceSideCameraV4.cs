@@ -128,8 +128,8 @@ public sealed class KA10HoldSpaceSideCameraV4 : MonoBehaviour
         }
         wasActive = desired;
 
-        float target = GameManager.Rc4Delta / Mathf.Max(0.12f, desired ? blendInSeconds : blendOutSeconds);
-        blend = Mathf.MoveTowards(blend, desired ? 1f : 0f, target);
+        float step = GameManager.Rc4Delta / Mathf.Max(0.12f, desired ? blendInSeconds : blendOutSeconds);
+        blend = Mathf.MoveTowards(blend, desired ? 1f : 0f, step);
         if (blend <= 0.001f) return;
 
         var startPosition = transform.position;

@@ -131,8 +131,8 @@ public sealed class KA10ManualSideCameraV5 : MonoBehaviour
         }
         wasActive = requestedView;
 
-        float target = GameManager.Rc4Delta / Mathf.Max(0.12f, requestedView ? blendInSeconds : blendOutSeconds);
-        blend = Mathf.MoveTowards(blend, requestedView ? 1f : 0f, target);
+        float step = GameManager.Rc4Delta / Mathf.Max(0.12f, requestedView ? blendInSeconds : blendOutSeconds);
+        blend = Mathf.MoveTowards(blend, requestedView ? 1f : 0f, step);
         if (blend <= 0.001f) return;
 
         var startPosition = transform.position;
