@@ -76,10 +76,9 @@ public sealed class KA10SafeSideCameraV3 : MonoBehaviour
         wasGrounded = grounded;
         bool calm = grounded && !sliding && now - lastJumpOrSlide > 3.2f && Time.timeScale >= .93f && (tutorial == null || !tutorial.IsTutorialActive) && ClearCorridor();
         if (!calm) safeSince = -1f; else if (safeSince < 0f) safeSince = now;
-        bool manual = false;
         if (shotBegan < 0f && calm && safeSince > 0f && now - safeSince >= .70f)
         {
-            if ((autoSideShots && now >= nextAllowed) || manual)
+            if (autoSideShots && now >= nextAllowed)
             {
                 shotBegan = now;
                 float x = runner.transform.position.x;
