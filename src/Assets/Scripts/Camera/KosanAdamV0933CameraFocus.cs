@@ -15,34 +15,34 @@ public sealed class KosanAdamV0933CameraFocus : MonoBehaviour
 {
     public PlayerController runner;
 
-    [RangeAttribute(0f, 5f)]
+    [Range(0f, 5f)]
     public float slideZoomDegrees = 1.7f;
-    [RangeAttribute(0f, 5f)]
+    [Range(0f, 5f)]
     public float bigCoinZoomDegrees = 2f;
-    [RangeAttribute(0.1f, 0.8f)]
+    [Range(0.1f, 0.8f)]
     public float pulseSeconds = 0.27f;
-    [RangeAttribute(3f, 20f)]
+    [Range(3f, 20f)]
     public float smoothing = 10f;
 
     [Header("Fourth-jump cinematic - previous serialized Inspector values retained")]
     public bool enableOccasionalJumpOrbit = true;
-    [RangeAttribute(2, 8)]
+    [Range(2, 8)]
     public int everyNthJump = 4;
-    [RangeAttribute(0f, 170f)]
+    [Range(0f, 170f)]
     public float jumpOrbitYaw = 138f;
-    [RangeAttribute(0f, 0.5f)]
+    [Range(0f, 0.5f)]
     public float jumpOrbitSideMeters = 0.12f;
-    [RangeAttribute(0.2f, 3f)]
+    [Range(0.2f, 3f)]
     public float jumpOrbitSeconds = 2.0f;
-    [RangeAttribute(2f, 10f)]
+    [Range(2f, 10f)]
     public float cinematicMaxDistance = 8.5f;
 
     [Header("V0942q - Wide cinematic framing (visual only)")]
-    [RangeAttribute(0f, 18f)]
+    [Range(0f, 18f)]
     public float cinematicFovBonus = 10.5f;
-    [RangeAttribute(0f, 3f)]
+    [Range(0f, 3f)]
     public float cinematicExtraDistance = 1.4f;
-    [RangeAttribute(0f, 1.5f)]
+    [Range(0f, 1.5f)]
     public float cinematicExtraHeight = 0.45f;
 
     private const float HeroYawDegrees = 118f;
@@ -65,11 +65,11 @@ public sealed class KosanAdamV0933CameraFocus : MonoBehaviour
     public bool istiklal3DJumpFaceV4 = false;
     [Header("Istiklal 3D - adaptive V5 framing (scene opt-in)")]
     public bool istiklal3DAdaptiveFaceV5 = false;
-    [RangeAttribute(135f, 160f)]
+    [Range(135f, 160f)]
     public float istiklal3DFaceAngle = 150f;
-    [RangeAttribute(3.4f, 5.5f)]
+    [Range(3.4f, 5.5f)]
     public float istiklal3DFaceDistance = 4.2f;
-    [RangeAttribute(0f, 10f)]
+    [Range(0f, 10f)]
     public float istiklal3DFaceZoom = 5f;
     private Transform faceHead;
     private Renderer[] faceRenderers;
@@ -79,9 +79,9 @@ public sealed class KosanAdamV0933CameraFocus : MonoBehaviour
 
     [Header("Istiklal 3D - V7 slide camera (V6 serialized fields retained)")]
     public bool istiklal3DFrontSlideV6 = false;
-    [RangeAttribute(1f, 5f)]
+    [Range(1f, 5f)]
     public int istiklal3DSlideEvery = 1;
-    [RangeAttribute(0.35f, 0.75f)]
+    [Range(0.35f, 0.75f)]
     public float istiklal3DSlideShotSeconds = 0.52f;
     private bool v6WasSlide, v6Pending, v7FrontCancelled;
     private int v6SlideCount;
