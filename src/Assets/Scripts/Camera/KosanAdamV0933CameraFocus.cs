@@ -1,5 +1,4 @@
 using UnityEngine;
-using RC4GameManager = GameManager;
 
 /// <summary>
 /// KosanAdamV0933 gameplay-safe camera focus.
@@ -16,34 +15,34 @@ public sealed class KosanAdamV0933CameraFocus : MonoBehaviour
 {
     public PlayerController runner;
 
-    [RangeAttribute(0f, 5f)]
+    [Range(0f, 5f)]
     public float slideZoomDegrees = 1.7f;
-    [RangeAttribute(0f, 5f)]
+    [Range(0f, 5f)]
     public float bigCoinZoomDegrees = 2f;
-    [RangeAttribute(0.1f, 0.8f)]
+    [Range(0.1f, 0.8f)]
     public float pulseSeconds = 0.27f;
-    [RangeAttribute(3f, 20f)]
+    [Range(3f, 20f)]
     public float smoothing = 10f;
 
     [Header("Fourth-jump cinematic - previous serialized Inspector values retained")]
     public bool enableOccasionalJumpOrbit = true;
-    [RangeAttribute(2, 8)]
+    [Range(2, 8)]
     public int everyNthJump = 4;
-    [RangeAttribute(0f, 170f)]
+    [Range(0f, 170f)]
     public float jumpOrbitYaw = 138f;
-    [RangeAttribute(0f, 0.5f)]
+    [Range(0f, 0.5f)]
     public float jumpOrbitSideMeters = 0.12f;
-    [RangeAttribute(0.2f, 3f)]
+    [Range(0.2f, 3f)]
     public float jumpOrbitSeconds = 2.0f;
-    [RangeAttribute(2f, 10f)]
+    [Range(2f, 10f)]
     public float cinematicMaxDistance = 8.5f;
 
     [Header("V0942q - Wide cinematic framing (visual only)")]
-    [RangeAttribute(0f, 18f)]
+    [Range(0f, 18f)]
     public float cinematicFovBonus = 10.5f;
-    [RangeAttribute(0f, 3f)]
+    [Range(0f, 3f)]
     public float cinematicExtraDistance = 1.4f;
-    [RangeAttribute(0f, 1.5f)]
+    [Range(0f, 1.5f)]
     public float cinematicExtraHeight = 0.45f;
 
     private const float HeroYawDegrees = 118f;
@@ -60,17 +59,17 @@ public sealed class KosanAdamV0933CameraFocus : MonoBehaviour
     public KosanAdamV094CinematicTime cinematicTime;
     private KosanAdamV081LiveCamera baseCamera;
     private GameManager gameManager;
-    private Camera target; private float pulseEnd; private float offset, lastOutput;
+    private Camera sceneCamera; private float pulseEnd; private float offset, lastOutput;
 
     [Header("Istiklal 3D - fourth-jump face insert V4 (scene opt-in)")]
     public bool istiklal3DJumpFaceV4 = false;
     [Header("Istiklal 3D - adaptive V5 framing (scene opt-in)")]
     public bool istiklal3DAdaptiveFaceV5 = false;
-    [RangeAttribute(135f, 160f)]
+    [Range(135f, 160f)]
     public float istiklal3DFaceAngle = 150f;
-    [RangeAttribute(3.4f, 5.5f)]
+    [Range(3.4f, 5.5f)]
     public float istiklal3DFaceDistance = 4.2f;
-    [RangeAttribute(0f, 10f)]
+    [Range(0f, 10f)]
     public float istiklal3DFaceZoom = 5f;
     private Transform faceHead;
     private Renderer[] faceRenderers;
@@ -80,9 +79,9 @@ public sealed class KosanAdamV0933CameraFocus : MonoBehaviour
 
     [Header("Istiklal 3D - V7 slide camera (V6 serialized fields retained)")]
     public bool istiklal3DFrontSlideV6 = false;
-    [RangeAttribute(1f, 5f)]
+    [Range(1f, 5f)]
     public int istiklal3DSlideEvery = 1;
-    [RangeAttribute(0.35f, 0.75f)]
+    [Range(0.35f, 0.75f)]
     public float istiklal3DSlideShotSeconds = 0.52f;
     private bool v6WasSlide, v6Pending, v7FrontCancelled;
     private int v6SlideCount;
@@ -114,9 +113,9 @@ public sealed class KosanAdamV0933CameraFocus : MonoBehaviour
             Obstacle o = gameManager.obstacle.GetComponent<Obstacle>();
             if (o != null) speed = Mathf.Max(speed, Mathf.Abs(o.speed));
         }
-        speed *= Mathf.Max(1f, RC4GameManager.WorldSpeedMultiplier);
+        speed *= Mathf.Max(1f, GameManager.WorldSpeedMultiplier);
         float aheadMax = Mathf.Max(10f, speed * (duration * (ka10SlideSlow ? 0.7f : 1f) + .9f) + 3f);
-        return V6Clear(new Vector3(p.x, p.y + 1.5f, p.z + (aheadMax - 1f) * .5f), new Vector3(BigCoinZoomCap, 2.8f, (aheadMax + 1f) * .5f));
+        return V6Clear(new Vector3(p.x, p.y + 1.5f, p.z + (aheadMax - 1f) * .5f), new Vector3(1.15f, 2.8f, (aheadMax + 1f) * .5f));
     }
     private bool G2OverheadNear(Vector3 playerPos)
     {
@@ -136,7 +135,7 @@ public sealed class KosanAdamV0933CameraFocus : MonoBehaviour
     }
     private void V7RearSlide(float age)
     {
-        float u = Ease(Mathf.Clamp01(age / 0.12f)) * (1f - Ease(Mathf.InverseLerp(.7f, BigCoinZoomCap, age)));
+        float u = Ease(Mathf.Clamp01(age / 0.12f)) * (1f - Ease(Mathf.InverseLerp(.7f, 1.15f, age)));
         if (ka10BridgeAction)
         {
             ka10SlideZoom = 2.5f * u;
@@ -152,7 +151,7 @@ public sealed class KosanAdamV0933CameraFocus : MonoBehaviour
     {
         if (gameObject.scene.path != FaceScene || runner == null || baseCamera == null || !baseCamera.enabled) return;
         bool slide = runner.IsSliding;
-        float now = RC4GameManager.Rc4Clock;
+        float now = GameManager.Rc4Clock;
         if (!running)
         {
             v6WasSlide = false; v6Pending = false; v6Start = -10f; v6SlideCount = 0; v7FrontCancelled = false; ka10BridgeAction = false; return;
@@ -188,21 +187,21 @@ public sealed class KosanAdamV0933CameraFocus : MonoBehaviour
         if (v7FrontCancelled || t < 0f || t >= 1f) { v6Start = -10f; V7RearSlide(age); return; }
         if (!V7RouteClear(p, Mathf.Max(0f, duration * (1f - t)))) { v7FrontCancelled = true; v6Start = -10f; Debug.Log("[KA10 Slide V7R] ABORT / route", this); return; }
         float shot = HeldShot(t); ka10SlideZoom = 2.5f * shot;
-        Vector3 start = transform.position; Quaternion start0 = transform.rotation; Bounds body;
-        Vector3 body0 = TryFaceBodyBounds(p, out body) ? body.center + Vector3.up * body.size.y * .12f : p + Vector3.up * .52f;
+        Vector3 start = transform.position; Quaternion startRot = transform.rotation; Bounds body;
+        Vector3 bodyAim = TryFaceBodyBounds(p, out body) ? body.center + Vector3.up * body.size.y * .12f : p + Vector3.up * .52f;
         float dist = Mathf.Max(3.5f, new Vector2(start.x - p.x, start.z - p.z).magnitude), yaw = shot * 142f * Mathf.Deg2Rad;
         float radius = Mathf.Lerp(dist, 5.8f, shot);
-        float x = Mathf.Clamp(p.x + v6Side * Mathf.Sin(yaw) * radius, -3.05f, SafeCameraX);
+        float x = Mathf.Clamp(p.x + v6Side * Mathf.Sin(yaw) * radius, -SafeCameraX, SafeCameraX);
         float z = p.z - Mathf.Cos(yaw) * radius;
         float center = Mathf.Sin(yaw); center *= center;
-        Vector3 desired = new Vector3(x, Mathf.Lerp(start.y, body0.y + .8f, shot) + center * 1.4f * shot, z);
+        Vector3 desired = new Vector3(x, Mathf.Lerp(start.y, bodyAim.y + .8f, shot) + center * 1.4f * shot, z);
         Vector3 behind = new Vector3(p.x, start.y, p.z - dist);
         desired += (start - behind) * (1f - shot);
         if (!V6Clear(desired, new Vector3(.65f, .65f, 1.05f))) { v7FrontCancelled = true; v6Start = -10f; Debug.Log("[KA10 Slide V7R] ABORT / camera clearance", this); return; }
-        Vector3 look = body0 - desired;
+        Vector3 look = bodyAim - desired;
         if (look.sqrMagnitude < .01f) return;
         transform.position = desired;
-        transform.rotation = Quaternion.Slerp(start0, Quaternion.LookRotation(look, Vector3.up), Mathf.Clamp01(shot * 1.5f));
+        transform.rotation = Quaternion.Slerp(startRot, Quaternion.LookRotation(look, Vector3.up), Mathf.Clamp01(shot * 1.5f));
     }
 
     private void CacheFaceTarget()
@@ -298,12 +297,12 @@ public sealed class KosanAdamV0933CameraFocus : MonoBehaviour
     private float FitBodyFov(Bounds bounds)
     {
         Quaternion invRot = Quaternion.Inverse(transform.rotation);
-        float aspect = Mathf.Max(0.35f, target.aspect), tan = 0f;
+        float aspect = Mathf.Max(0.35f, sceneCamera.aspect), tan = 0f;
         for (int i = 0; i < 8; i++)
         {
             Vector3 corner = bounds.center + Vector3.Scale(bounds.extents, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1));
             Vector3 v = invRot * (corner - transform.position);
-            if (v.z <= Mathf.Max(.08f, target.nearClipPlane)) return 85f;
+            if (v.z <= Mathf.Max(.08f, sceneCamera.nearClipPlane)) return 85f;
             tan = Mathf.Max(tan, Mathf.Max(Mathf.Abs(v.y), Mathf.Abs(v.x) / aspect) / (v.z * 0.78f));
         }
         return Mathf.Clamp(2f * Mathf.Atan(tan) * Mathf.Rad2Deg, 0f, 85f);
@@ -338,7 +337,7 @@ public sealed class KosanAdamV0933CameraFocus : MonoBehaviour
 
     private void Awake()
     {
-        target = GetComponent<Camera>();
+        sceneCamera = GetComponent<Camera>();
         baseCamera = GetComponent<KosanAdamV081LiveCamera>();
         gameManager = baseCamera != null ? baseCamera.gameManager : null;
         if (cinematicTime == null) cinematicTime = GetComponent<KosanAdamV094CinematicTime>();
@@ -347,12 +346,12 @@ public sealed class KosanAdamV0933CameraFocus : MonoBehaviour
     public void NotifyLargeCoin()
     {
         // V0931: elapsed-second pulse, centralized 0.20-0.22s readability cue.
-        pulseEnd = RC4GameManager.Rc4Clock + Mathf.Min(pulseSeconds, BigCoinPulseCap);
+        pulseEnd = GameManager.Rc4Clock + Mathf.Min(pulseSeconds, BigCoinPulseCap);
     }
 
     private void LateUpdate()
     {
-        if (RC4GameManager.Rc4Paused) return; if (target == null) return;
+        if (GameManager.Rc4Paused) return; if (sceneCamera == null) return;
 
         if (gameManager == null && baseCamera != null)
             gameManager = baseCamera.gameManager;
@@ -364,7 +363,7 @@ public sealed class KosanAdamV0933CameraFocus : MonoBehaviour
             jumpCount++;
             if (enableOccasionalJumpOrbit && everyNthJump > 0 && jumpCount % everyNthJump == 0)
             {
-                orbitStarted = RC4GameManager.Rc4Clock; faceBlend = 0f; if (istiklal3DJumpFaceV4 && gameObject.scene.path == FaceScene) CacheFaceTarget();
+                orbitStarted = GameManager.Rc4Clock; faceBlend = 0f; if (istiklal3DJumpFaceV4 && gameObject.scene.path == FaceScene) CacheFaceTarget();
                 if (runner.transform.position.x < -0.65f) side = 1f;
                 else if (runner.transform.position.x > 0.65f) side = -1f;
                 else side = ((jumpCount / Mathf.Max(1, everyNthJump)) % 2 == 0) ? -1f : 1f;
@@ -382,7 +381,7 @@ public sealed class KosanAdamV0933CameraFocus : MonoBehaviour
         }
 
         float jumpDuration = projectConfig != null ? Mathf.Max(0.5f, projectConfig.jumpRealSeconds) : cinematicTime != null && cinematicTime.config != null ? Mathf.Max(0.5f, cinematicTime.config.jumpRealSeconds) : Mathf.Max(1.8f, jumpOrbitSeconds);
-        float jumpAge = RC4GameManager.Rc4Clock - orbitStarted;
+        float jumpAge = GameManager.Rc4Clock - orbitStarted;
         float shot = 0f;
         float cap = 0f;
         float body = 0f, bodyFov = 0f, faceMix = 0f, faceZoom = istiklal3DFaceZoom;
@@ -412,7 +411,7 @@ public sealed class KosanAdamV0933CameraFocus : MonoBehaviour
             float jumpCenterEase = Mathf.Sin(yaw);
             jumpCenterEase *= jumpCenterEase;
             float jumpCenterLift = 2.7f * jumpCenterEase * jumpCenterEase * shot;
-            float targetY = Mathf.Lerp(oldPos.y, playerPos.y + SafeCameraX + jumpCenterLift + Mathf.Clamp(cinematicExtraHeight,0f,1.5f), cinematicShot);
+            float targetY = Mathf.Lerp(oldPos.y, playerPos.y + 3.05f + jumpCenterLift + Mathf.Clamp(cinematicExtraHeight,0f,1.5f), cinematicShot);
             Vector3 desired = new Vector3(targetX, targetY, targetZ);
             Vector3 behind = new Vector3(playerPos.x, oldPos.y, playerPos.z - baseDistance);
             desired += (oldPos - behind) * (1f - shot);
@@ -431,7 +430,7 @@ public sealed class KosanAdamV0933CameraFocus : MonoBehaviour
                 Vector3 face = new Vector3(Mathf.Clamp(playerPos.x + side * Mathf.Sin(faceYaw) * faceDistance, -SafeCameraX, SafeCameraX), targetAim.y + 0.18f, playerPos.z - Mathf.Cos(faceYaw) * faceDistance);
                 float faceIn = Ease(Mathf.InverseLerp(0.67f, 1f, shot));
                 float touchdown01 = !ground && !runner.IsSliding && faceIn > 0f && !FaceNearTram(face) ? faceIn : 0f;
-                faceBlend = Mathf.MoveTowards(faceBlend, touchdown01, RC4GameManager.Rc4Delta / 0.13f);
+                faceBlend = Mathf.MoveTowards(faceBlend, touchdown01, GameManager.Rc4Delta / 0.13f);
                 faceMix = Mathf.Min(faceBlend, faceIn);
                 desired = Vector3.Lerp(desired, face, faceMix);
                 baseAim = Vector3.Lerp(baseAim, targetAim, faceMix);
@@ -453,24 +452,24 @@ public sealed class KosanAdamV0933CameraFocus : MonoBehaviour
         V6SlideInsert(running, ground, jumpAge >= 0f && jumpAge < jumpDuration);
 
         // Recover the base FOV by removing this component's own last offset.
-        float baseFov = target.fieldOfView;
+        float baseFov = sceneCamera.fieldOfView;
         float currentBase = Mathf.Abs(baseFov - lastOutput) < 0.03f ? baseFov - offset : baseFov;
         float desiredOffset =
             (runner != null && runner.IsSliding ? -slideZoomDegrees - ka10SlideZoom : 0f)
-            + (RC4GameManager.Rc4Clock < pulseEnd ? -Mathf.Min(bigCoinZoomDegrees, BigCoinZoomCap) : 0f)
+            + (GameManager.Rc4Clock < pulseEnd ? -Mathf.Min(bigCoinZoomDegrees, BigCoinZoomCap) : 0f)
             + Mathf.Lerp(cap + Ease(shot) * Mathf.Clamp(cinematicFovBonus,0f,18f), -Mathf.Clamp(faceZoom,0f,10f), faceMix);
-        float blend = 1f - Mathf.Exp(-Mathf.Max(1f, smoothing) * RC4GameManager.Rc4Delta);
+        float blend = 1f - Mathf.Exp(-Mathf.Max(1f, smoothing) * GameManager.Rc4Delta);
         offset = Mathf.Lerp(offset, desiredOffset, blend);
         if (body > 0f) offset = Mathf.Max(offset, (bodyFov - currentBase) * body);
         lastOutput = Mathf.Clamp(currentBase + offset, 28f, 85f);
         offset = lastOutput - currentBase;
-        target.fieldOfView = lastOutput;
+        sceneCamera.fieldOfView = lastOutput;
     }
 
     private void OnDisable()
     {
-        if (target != null && Mathf.Abs(target.fieldOfView - lastOutput) < 0.03f)
-            target.fieldOfView -= offset;
+        if (sceneCamera != null && Mathf.Abs(sceneCamera.fieldOfView - lastOutput) < 0.03f)
+            sceneCamera.fieldOfView -= offset;
         offset = 0f;
     }
 }

@@ -1,21 +1,21 @@
 using UnityEngine;
 using UnityEngine.InputSystem;
 
-// Side camera on a held C key or a two-finger touch hold; SPACE tap remains jump
-// and SPACE hold does not switch the camera.
+// SPACE tap = ziplama, SPACE hold = manuel yan kamera.
 [DefaultExecutionOrder(1600)]
 [DisallowMultipleComponent]
 [RequireComponent(typeof(Camera))]
-public sealed class KA10ManualSideCameraV5 : MonoBehaviour
+public sealed class KA10HoldSpaceSideCameraV4 : MonoBehaviour
 {
-    [Header("Keyboard: hold C. Space remains an immediate jump.")]
+    [Header("Reversible V3 install state - do not edit")]
+    [HideInInspector] public bool v3WasEnabledBeforeInstallation;
+
+    [Header("SPACE: short tap = jump; hold = manual side camera (desktop only)")]
+    [Range(0.22f, 0.6f)] public float holdThresholdSeconds = 0.34f;
     [Range(0.12f, 0.65f)] public float blendInSeconds = 0.28f;
     [Range(0.12f, 0.65f)] public float blendOutSeconds = 0.27f;
 
-    [Header("Touchscreen: hold TWO fingers (no extra button)")]
-    [Range(0.15f, 0.6f)] public float twoFingerHoldSeconds = 0.25f;
-
-    [Header("V4 side-camera framing (unchanged)")]
+    [Header("Side shot framing (does not touch FOV)")]
     [Range(2.6f, 4.4f)] public float sideOffset = 3.9f;
     [Range(1.5f, 4.8f)] public float behindOffset = 2.75f;
     [Range(1.4f, 3.3f)] public float upOffset = 2.15f;
@@ -25,10 +25,10 @@ public sealed class KA10ManualSideCameraV5 : MonoBehaviour
     [Header("Diagnostics")]
     public bool logWhenEngaged = true;
 
-    static float pairStartedAt = -1f;
-    static bool touchGestureReserved;
-    static int pressedFingerCount;
-    static float holdDelay = 0.25f;
+    static float pressedAt = -1f;
+    static float activeThreshold = 0.34f;
+    static bool tracking;
+    static bool longHold;
 
     GameManager manager;
     PlayerController runner;
@@ -36,60 +36,57 @@ public sealed class KA10ManualSideCameraV5 : MonoBehaviour
     float blend;
     bool wasActive;
 
-    public bool V992SideViewEngaged => wasActive && blend >= 0.8f;
-
-    public static bool HandleTouchInput(Touchscreen screen)
+    public static bool SpaceTapJumpRequested()
     {
-        if (screen == null) { ResetTouchInput(); return false; }
-        int pressed = 0;
-        for (int i = 0; i < screen.touches.Count; i++)
-            if (screen.touches[i].press.isPressed) pressed++;
+        var keyboard = Keyboard.current;
+        if (keyboard == null) { ResetKeyState(); return false; }
 
-        if (pressed >= 2)
+        var key = keyboard.spaceKey;
+        if (key.wasPressedThisFrame) { pressedAt = GameManager.Rc4Clock; tracking = true; longHold = false; }
+        if (tracking && key.isPressed && pressedAt >= 0f &&
+            GameManager.Rc4Clock - pressedAt >= activeThreshold)
         {
-            if (pressedFingerCount < 2) pairStartedAt = GameManager.Rc4Clock;
-            touchGestureReserved = true;
+            longHold = true;
         }
-        else
+
+        if (key.wasReleasedThisFrame)
         {
-            pairStartedAt = -1f;
-            if (pressed == 0) touchGestureReserved = false;
+            bool shortTap = tracking && !longHold && pressedAt >= 0f &&
+                GameManager.Rc4Clock - pressedAt < activeThreshold;
+            ResetKeyState();
+            return shortTap;
         }
-        pressedFingerCount = pressed;
-        return touchGestureReserved;
+
+        // Defensive recovery if focus is lost while Space is held.
+        if (tracking && !key.isPressed) ResetKeyState();
+        return false;
     }
 
-    public static void Rc4ClearTouch() { ResetTouchInput(); }
-
-    static void ResetTouchInput()
+    static void ResetKeyState()
     {
-        touchGestureReserved = false;
-        pressedFingerCount = 0;
-        pairStartedAt = -1f;
+        pressedAt = -1f;
+        tracking = false;
+        longHold = false;
     }
-
-    static bool TwoFingerCameraRequested =>
-        pressedFingerCount >= 2 && pairStartedAt >= 0f &&
-        GameManager.Rc4Clock - pairStartedAt >= holdDelay;
 
     void Awake()
     {
+        activeThreshold = Mathf.Clamp(holdThresholdSeconds, 0.22f, 0.6f);
         ResolveReferences();
     }
 
     void OnEnable()
     {
+        activeThreshold = Mathf.Clamp(holdThresholdSeconds, 0.22f, 0.6f);
         blend = 0f;
         wasActive = false;
-        holdDelay = Mathf.Clamp(twoFingerHoldSeconds, 0.15f, 0.6f);
-        ResetTouchInput();
     }
 
     void OnDisable()
     {
         blend = 0f;
         wasActive = false;
-        ResetTouchInput();
+        ResetKeyState();
     }
 
     void ResolveReferences()
@@ -115,24 +112,24 @@ public sealed class KA10ManualSideCameraV5 : MonoBehaviour
         if (manager == null || runner == null) ResolveReferences();
 
         bool raceActive = manager != null && manager.IsRunning && runner != null;
-        if (!raceActive) ResetTouchInput();
+        if (!raceActive) ResetKeyState();
 
-        holdDelay = Mathf.Clamp(twoFingerHoldSeconds, 0.15f, 0.6f);
         var keyboard = Keyboard.current;
-        bool cameraKeyHeld = keyboard != null && keyboard.cKey.isPressed;
-        bool requestedView = raceActive && (cameraKeyHeld || TwoFingerCameraRequested) &&
+        bool spaceHeld = raceActive && tracking && longHold && keyboard != null &&
+            keyboard.spaceKey.isPressed;
+        // Never compete with early-run teaching.
+        bool desired = spaceHeld &&
             runner.IsGrounded && !runner.IsSliding && Time.timeScale >= 0.9f &&
-            (tutorial == null || !tutorial.IsTutorialActive || tutorial.V992SideCameraLessonAllowed);
+            (tutorial == null || !tutorial.IsTutorialActive);
 
-        if (requestedView && !wasActive && logWhenEngaged)
+        if (desired && !wasActive && logWhenEngaged)
         {
-            Debug.Log("[RA SIDE V5] Yan kamera: " +
-                (cameraKeyHeld ? "C basili" : "iki parmak basili") + ".", this);
+            Debug.Log("[RA SPACE SIDE V4] Yan kamera aktif: Space basili, 3/4 yan aci.", this);
         }
-        wasActive = requestedView;
+        wasActive = desired;
 
-        float target = GameManager.Rc4Delta / Mathf.Max(0.12f, requestedView ? blendInSeconds : blendOutSeconds);
-        blend = Mathf.MoveTowards(blend, requestedView ? 1f : 0f, target);
+        float step = GameManager.Rc4Delta / Mathf.Max(0.12f, desired ? blendInSeconds : blendOutSeconds);
+        blend = Mathf.MoveTowards(blend, desired ? 1f : 0f, step);
         if (blend <= 0.001f) return;
 
         var startPosition = transform.position;
