@@ -216,10 +216,10 @@ public sealed class KosanAdamV090AudioMenu : MonoBehaviour
             int mode = i;
             float x = .01f + (i % 2) * .50f;
             float y = .63f - (i / 2) * .32f;
-            var card2 = Btn(graphics, "Quality" + i, qualityNames[i], "card", Color.white, Color.white, 34,
+            var qualityCard = Btn(graphics, "Quality" + i, qualityNames[i], "card", Color.white, Color.white, 34,
                 x, y, x + .48f, y + .29f, () => { pendingMode = mode; RefreshQuality(); });
-            qualityCards[i] = card2.GetComponent<Image>();
-            qualityLabels[i] = card2.GetComponentInChildren<TextMeshProUGUI>();
+            qualityCards[i] = qualityCard.GetComponent<Image>();
+            qualityLabels[i] = qualityCard.GetComponentInChildren<TextMeshProUGUI>();
         }
         qualityStatus = Label(graphics, "QualityStatus", "", 28, KosanAdamV0941UI.Muted, .02f, .02f, .98f, .27f);
 
