@@ -351,10 +351,10 @@ public static class RA910Quality
 
     public static string Describe(int selected)
     {
-        int item = selected == 0
+        int shownTier = selected == 0
             ? (mode == 0 && pendingTier > 0 ? pendingTier : AutoStartTier())
             : Mathf.Clamp(selected, 1, 3);
-        UniversalRenderPipelineAsset source = FindProfile(ProfileName(item));
+        UniversalRenderPipelineAsset source = FindProfile(ProfileName(shownTier));
         if (source == null)
         {
             UniversalRenderPipelineAsset existing = GraphicsSettings.currentRenderPipeline as UniversalRenderPipelineAsset;
@@ -363,10 +363,10 @@ public static class RA910Quality
                    Application.targetFrameRate + " " + RA100Language.Get("quality.target");
         }
         string label = selected == 0
-            ? RA100Language.Get("settings.auto") + ": " + RA100Language.Get(item == 1 ? "settings.low" : item == 2 ? "settings.mid" : "settings.high") + " | "
+            ? RA100Language.Get("settings.auto") + ": " + RA100Language.Get(shownTier == 1 ? "settings.low" : shownTier == 2 ? "settings.mid" : "settings.high") + " | "
             : "";
-        return label + Mathf.RoundToInt(Scale(item) * 100f) + "% " + RA100Language.Get("quality.scale") + " | " +
-               Fps(item) + " " + RA100Language.Get("quality.target");
+        return label + Mathf.RoundToInt(Scale(shownTier) * 100f) + "% " + RA100Language.Get("quality.scale") + " | " +
+               Fps(shownTier) + " " + RA100Language.Get("quality.target");
     }
 
     public static void Select(int selected)
